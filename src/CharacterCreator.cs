@@ -185,6 +185,8 @@ public class CharacterCreator : MonoBehaviour
         avatar.savePath = "CharacterRecipes";
         avatar.savePathType = DynamicCharacterAvatar.savePathTypes.Resources;
         avatar.DoSave();
+        // The saved recipe also goes to Cloud Save, where Load finds it on the next start.
+        SaveCustomizationOptionsToCloud();
     }
 
     private async void SaveCustomizationOptionsToCloud()

@@ -382,7 +382,7 @@ public class LobbyManager : MonoBehaviour
 
     private async Task<TokenExchangeResponse> TokenExchangeAsync(string keyBase64, string projectId, string environmentId)
     {
-        string url = $"https://services.api.unity.com/auth/v1/token-exchange?projectId={projectId}&environmentId={environmentId}";
+        string url = $"{SettingsManager.GetSetting("UNITY_SERVICES_URL") ?? "https://services.api.unity.com"}/auth/v1/token-exchange?projectId={projectId}&environmentId={environmentId}";
         Debug.Log($"[TokenExchangeAsync] {url}");  
 
         var payload = new TokenExchangeRequest()
@@ -419,7 +419,7 @@ public class LobbyManager : MonoBehaviour
 
     private async Task<Lobby> UpdateLobbyAsync(string lobbyId, string relayCode, TokenExchangeResponse Token, string serviceId)
     {
-        string url = $"https://lobby.services.api.unity.com/v1/{lobbyId}";
+        string url = $"{SettingsManager.GetSetting("UNITY_LOBBY_URL") ?? "https://lobby.services.api.unity.com"}/v1/{lobbyId}";
         // Construct JSON data
 
         JoinCodeData joincodeData = new JoinCodeData()

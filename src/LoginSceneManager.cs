@@ -344,8 +344,7 @@ public class LoginSceneManager : MonoBehaviour
             return false;
         }
 
-        string usernamePattern = @"^[a-zA-Z0-9._-]+$"; // Allowed characters in the username
-        // The pattern does not include @, although the message lists it.
+        string usernamePattern = @"^[a-zA-Z0-9._@-]+$"; // Allowed characters in the username
         if (!Regex.IsMatch(trimmedUsername, usernamePattern))
         {
             LogError("Username can only contain letters, numbers, and the symbols .-_@.");

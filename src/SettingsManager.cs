@@ -104,7 +104,7 @@ public static class SettingsManager
 
     /// <summary>
     /// Streamer volume is scaled by master volume. For example, master 50 and streamer 80 give 0.4
-    /// for the browser player. Voice volume sets both Vivox device levels.
+    /// for the browser player. Voice volume sets the Vivox output level, microphone volume the input level.
     /// </summary>
     public static void ApplyVolume(CanvasWebViewPrefab screen = null )
     {
@@ -117,8 +117,7 @@ public static class SettingsManager
 
         // Maps 0..1 onto -50..0. For example, voice 60 gives -20.
         int vivoxOutputVolume = Mathf.RoundToInt(-50 + 50 * voice);
-        // This is derived from voice volume. The microphone value computed above is unused here.
-        int vivoxInputVolume = Mathf.RoundToInt(-50 + 50 * voice);
+        int vivoxInputVolume = Mathf.RoundToInt(-50 + 50 * mic);
         VivoxService.Instance.SetOutputDeviceVolume(vivoxOutputVolume);
         VivoxService.Instance.SetInputDeviceVolume(vivoxInputVolume);
 

@@ -122,9 +122,9 @@ public class SocialCanvasManager : MonoBehaviour
             var item = Instantiate(FriendsListPrefab, FriendsListContent).GetComponent<FriendsItem>();
             item.Initialize(friend);
 
-            // Only the remove listener is attached. The block event of each row has no listener
-            // here.
+            // Rows come from a prefab, so their remove and block events are wired here.
             item.OnRemovePressed.AddListener(RemoveFriend);
+            item.OnBlockPressed.AddListener(BlockFriend);
         }
     }
 

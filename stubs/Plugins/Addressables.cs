@@ -1,0 +1,68 @@
+// Stand-in for Unity's Addressables: a catalog of assets by address that the host fills with
+// Addressables.Register. Loads complete at once; their handles are IEnumerators a coroutine can wait on.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine.ResourceManagement.AsyncOperations;
+using UnityEngine.ResourceManagement.ResourceLocations;
+
+namespace UnityEngine.ResourceManagement.ResourceLocations
+{
+    public interface IResourceLocation { string PrimaryKey { get; } }
+}
+
+namespace UnityEngine.ResourceManagement.AsyncOperations
+{
+    public enum AsyncOperationStatus { None, Succeeded, Failed }
+
+    public struct AsyncOperationHandle<TObject> : IEnumerator
+    {
+        internal AsyncOperationHandle(bool ok, TObject result)
+        {
+            Status = ok ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
+            Result = result;
+        }
+        public AsyncOperationStatus Status { get; }
+        public TObject Result { get; }
+        public bool IsDone { get { return Status != AsyncOperationStatus.None; } }
+        public object Current { get { return null; } }
+        public bool MoveNext() { return !IsDone; }
+        public void Reset() { }
+    }
+}
+
+namespace UnityEngine.AddressableAssets
+{
+    public static class Addressables
+    {
+        class Location : IResourceLocation { public string PrimaryKey { get; set; } }
+
+        static readonly Dictionary<string, object> catalog = new Dictionary<string, object>();
+
+        // Host call: makes an asset loadable under an address.
+        public static void Register(string address, object asset) { lock (catalog) catalog[address] = asset; }
+
+        // An unknown key (or one of another type) succeeds with an empty list, as Addressables does.
+        public static AsyncOperationHandle<IList<IResourceLocation>> LoadResourceLocationsAsync(object key, Type type = null)
+        {
+            var list = new List<IResourceLocation>();
+            object a;
+            if (Find(key as string, out a) && (type == null || type.IsInstanceOfType(a)))
+                list.Add(new Location { PrimaryKey = (string)key });
+            return new AsyncOperationHandle<IList<IResourceLocation>>(true, list);
+        }
+
+        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(IResourceLocation location)
+        {
+            object a;
+            bool ok = Find(location.PrimaryKey, out a) && a is TObject;
+            return new AsyncOperationHandle<TObject>(ok, ok ? (TObject)a : default(TObject));
+        }
+
+        static bool Find(string key, out object asset)
+        {
+            asset = null;
+            lock (catalog) return key != null && catalog.TryGetValue(key, out asset);
+        }
+    }
+}
