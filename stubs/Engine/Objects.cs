@@ -34,6 +34,7 @@ namespace UnityEngine
 
         public static Object FindObjectOfType(Type type, bool includeInactive = false) =>
             FindObjectsOfType(type, includeInactive).FirstOrDefault();
+        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object =>
             FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
 
