@@ -35,7 +35,10 @@ public static class Scenes
     {
         roots.Clear();
         build();
-        Root("Music", typeof(LoadingMusicClass)).tag = "Music";
+        GameObject music = Root("Music", typeof(LoadingMusicClass));
+        music.tag = "Music";
+        // A blank placeholder for the loading music.
+        Child(music, "_audioSource").AddComponent<AudioSource>().clip = new AudioClip();
         Root("LoadingTransitionManager", typeof(LoadingTransitionManager));
         foreach (GameObject root in roots) Fill(root);
         // A scene wakes once everything in it is deserialized.
