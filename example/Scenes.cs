@@ -39,7 +39,8 @@ public static class Scenes
         music.tag = "Music";
         // A blank placeholder for the loading music.
         Child(music, "_audioSource").AddComponent<AudioSource>().clip = new AudioClip();
-        Root("LoadingTransitionManager", typeof(LoadingTransitionManager));
+        // LoginSceneManager lifts LoginScene's curtain itself, only when no session is cached.
+        Root("LoadingTransitionManager", typeof(LoadingTransitionManager)).GetComponent<LoadingTransitionManager>().transitionOnEnable = build != (Action)LoginScene;
         foreach (GameObject root in roots) Fill(root);
         // A scene wakes once everything in it is deserialized.
         foreach (GameObject root in roots.ToList()) root.SetActive(true);
