@@ -95,7 +95,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (var g in all.ToArray()) if (g.transform.parent == null) Kill(g);
+            foreach (var g in all.ToArray()) if (g.transform.parent == null && !g.Asset) Kill(g);
             all.Clear(); doomed.Clear(); routines.Clear(); pending.Clear();
             loading = null; active = ""; hold = frames = 0; Time.t = 0;
             SynchronizationContext.SetSynchronizationContext(ctx = new LoopContext());
