@@ -67,7 +67,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
@@ -100,7 +99,6 @@ namespace UnityEngine.Networking
                 string reason = r.ReasonPhrase;
                 return () =>
                 {
-                    responseCode = code;
                     if (downloadHandler != null) downloadHandler.data = body;
                     result = code >= 400 ? Result.ProtocolError : Result.Success;
                     if (code >= 400) error = $"HTTP/1.1 {code} {reason}";
