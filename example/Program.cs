@@ -55,7 +55,7 @@ public static class Program
     private static float Run(string line)
     {
         string[] words = Regex.Matches(line, "\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('"')).ToArray();
-        if (words.Length == 0 || words[0].StartsWith("#")) return 0;
+        if (words.Length == 0) return 0;
         string rest = words.Length > 2 ? line.Substring(line.IndexOf(words[1]) + words[1].Length).Trim() : "";
         switch (words[0])
         {

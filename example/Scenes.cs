@@ -55,7 +55,7 @@ public static class Scenes
         Child(signUp, "audioPanel").SetActive(false);
         Root("InterStepManager", typeof(InterStepManager));
         GameObject audio = Root("AudioSettingsSetup", typeof(AudioSettingsSetup));
-        Size(audio, "voiceMeterMask", typeof(Mask), 200, 20);
+        Size(audio, "voiceMeterMask", 200, 20);
         var setup = audio.GetComponent<AudioSettingsSetup>();
         Child(audio, "microphoneDropdown").AddComponent<TMP_Dropdown>().onValueChanged.AddListener(setup.MicrophoneChanged);
         Child(audio, "speakerDropdown").AddComponent<TMP_Dropdown>().onValueChanged.AddListener(setup.SpeakerChanged);
@@ -144,7 +144,7 @@ public static class Scenes
         foreach (string name in new[] { "heightSlider", "muscleSlider", "weightSlider" })
             Child(creator, name).AddComponent<Slider>().maxValue = 1;
 
-        Size(Root("ProgressBarManager", typeof(ProgressBarManager)), "progressBarMask", typeof(Mask), 400, 20);
+        Size(Root("ProgressBarManager", typeof(ProgressBarManager)), "progressBarMask", 400, 20);
         Root("UsumeNetworkManagerUI", typeof(UsumeNetworkManagerUI));
     }
 
@@ -215,10 +215,10 @@ public static class Scenes
         return go;
     }
 
-    private static void Size(GameObject holder, string field, Type type, float width, float height)
+    /// <summary>A mask of that size in a new child named after the field.</summary>
+    private static void Size(GameObject holder, string field, float width, float height)
     {
-        GameObject child = Child(holder, field);
-        (child.GetComponent(type) ?? child.AddComponent(type)).GetComponent<RectTransform>().sizeDelta = new Vector2(width, height);
+        Child(holder, field).AddComponent<Mask>().rectTransform.sizeDelta = new Vector2(width, height);
     }
 
     private static void Set(GameObject holder, string field, object value)
@@ -291,7 +291,7 @@ public static class Scenes
         return roots.SelectMany(All).Select(go => go.GetComponent(type)).FirstOrDefault(c => c != null);
     }
 
-    public static IEnumerable<GameObject> All(GameObject root)
+    private static IEnumerable<GameObject> All(GameObject root)
     {
         yield return root;
         foreach (Transform child in root.transform)

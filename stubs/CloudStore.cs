@@ -11,29 +11,25 @@ namespace Stubs
     public static class CloudStore
     {
         /// <summary>Reads the store, lets change edit it, writes it back; all under the lock.</summary>
-        public static T Change<T>(string name, Func<T, T> change) where T : class, new()
+        public static void Change<T>(string name, Action<T> change) where T : class, new()
         {
             using var file = Open(name);
             var reader = new StreamReader(file);
             string text = reader.ReadToEnd();
             T data = (text.Length == 0 ? null : JsonConvert.DeserializeObject<T>(text)) ?? new T();
-            T result = change(data);
+            change(data);
             file.SetLength(0);
             file.Position = 0;
             var writer = new StreamWriter(file);
             writer.Write(JsonConvert.SerializeObject(data, Formatting.Indented));
             writer.Flush();
-            return result;
-        }
-
-        public static void Change<T>(string name, Action<T> change) where T : class, new()
-        {
-            Change<T>(name, data => { change(data); return data; });
         }
 
         public static T Read<T>(string name) where T : class, new()
         {
-            return Change<T>(name, data => data);
+            T data = null;
+            Change<T>(name, d => data = d);
+            return data;
         }
 
         private static FileStream Open(string name)

@@ -16,7 +16,7 @@ namespace UnityEngine
     public static class Engine
     {
         internal static readonly List<GameObject> all = new List<GameObject>();
-        internal static readonly List<Object> doomed = new List<Object>();
+        internal static readonly List<GameObject> doomed = new List<GameObject>();
         static readonly List<Coroutine> routines = new List<Coroutine>();
         static readonly List<MonoBehaviour> pending = new List<MonoBehaviour>();
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
@@ -24,7 +24,6 @@ namespace UnityEngine
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static double tick;
         static string loading;
-        static bool additive;
         internal static int hold, frames; // hold > 0: Awake/OnEnable wait (scene building, Instantiate)
         internal static string active = "";
         internal static LoopContext ctx = new LoopContext();
@@ -50,7 +49,7 @@ namespace UnityEngine
                 if (done()) return true;
                 if (i >= maxSeconds * 60)
                 {
-                    if (Paced || wall.Elapsed.TotalSeconds >= maxSeconds) return false;
+                    if (wall.Elapsed.TotalSeconds >= maxSeconds) return false;
                     Thread.Sleep(1);
                 }
                 Frame();
@@ -161,18 +160,17 @@ namespace UnityEngine
             foreach (Transform t in g.transform) if (t.gameObject.activeSelf) Activate(t.gameObject, on);
         }
 
-        static void Kill(Object o)
+        static void Kill(GameObject g)
         {
-            if (o.dead) return;
+            if (g.dead) return;
             var gs = new List<GameObject>();
-            if (o is GameObject g) Tree(g, gs);
-            var cs = o is Component c ? new List<Component> { c } : gs.SelectMany(x => x.comps).ToList();
+            Tree(g, gs);
+            var cs = gs.SelectMany(x => x.comps).ToList();
             foreach (var b in cs.OfType<MonoBehaviour>()) { Sleep(b); StopRoutines(b); }
             foreach (var b in cs.OfType<MonoBehaviour>()) if (b.awoken) Send(b, "OnDestroy");
             foreach (var x in cs) { x.dead = true; x.go.comps.Remove(x); }
             foreach (var x in gs) { x.dead = true; all.Remove(x); }
-            (o as GameObject)?.transform.parent?.kids.Remove(((GameObject)o).transform);
-            o.dead = true;
+            g.transform.parent?.kids.Remove(g.transform);
         }
 
         static void Tree(GameObject g, List<GameObject> into)
@@ -181,19 +179,18 @@ namespace UnityEngine
             foreach (Transform t in g.transform) Tree(t.gameObject, into);
         }
 
-        internal static void LoadScene(string name, bool add)
+        internal static void LoadScene(string name)
         {
             if (!scenes.ContainsKey(name))
                 Debug.LogError($"Scene '{name}' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
-            else { loading = name; additive = add; }
+            else loading = name;
         }
 
         static void Load()
         {
             var name = loading;
             loading = null;
-            if (!additive)
-                foreach (var g in all.ToArray()) if (g.transform.parent == null && !g.kept && !g.Asset) Kill(g);
+            foreach (var g in all.ToArray()) if (g.transform.parent == null && !g.kept && !g.Asset) Kill(g);
             active = name;
             hold++;
             Try(scenes[name]);
@@ -238,7 +235,7 @@ namespace UnityEngine
 
         internal Coroutine(MonoBehaviour owner, IEnumerator e) { this.owner = owner; stack.Push(e); }
 
-        // null waits a frame, WaitForSeconds game time, AsyncOperation/Coroutine until done, an IEnumerator runs nested.
+        // null waits a frame, WaitForSeconds game time, an AsyncOperation until done, an IEnumerator runs nested.
         internal void Step()
         {
             if (!owner || !owner.gameObject.activeInHierarchy) done = true;
@@ -255,7 +252,6 @@ namespace UnityEngine
                 if (y is IEnumerator n) stack.Push(n);
                 else if (y is WaitForSeconds w) { double t = Time.t + w.seconds; ready = () => Time.t >= t; }
                 else if (y is AsyncOperation a) ready = () => a.isDone;
-                else if (y is Coroutine c) ready = () => c.done;
                 else ready = () => Engine.frames > f;
             }
         }

@@ -57,7 +57,7 @@ namespace UnityEngine.Networking
 
     public sealed class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         static readonly HttpClient http = new HttpClient();
         readonly Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -88,10 +88,9 @@ namespace UnityEngine.Networking
             try
             {
                 var m = new HttpRequestMessage(new HttpMethod(method), url);
-                if (uploadHandler != null) m.Content = new ByteArrayContent(uploadHandler.data ?? new byte[0]);
+                if (uploadHandler != null) m.Content = new ByteArrayContent(uploadHandler.data);
                 foreach (var h in headers)
-                    if (h.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
-                        (m.Content ??= new ByteArrayContent(new byte[0])).Headers.TryAddWithoutValidation(h.Key, h.Value);
+                    if (h.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) m.Content.Headers.TryAddWithoutValidation(h.Key, h.Value); // set with a body only
                     else m.Headers.TryAddWithoutValidation(h.Key, h.Value);
                 using var r = await http.SendAsync(m);
                 var body = await r.Content.ReadAsByteArrayAsync();

@@ -23,8 +23,8 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => Alive(o);
 
-        // Goes at the end of the frame.
-        public static void Destroy(Object obj) { if (obj) Engine.doomed.Add(obj); }
+        // Goes at the end of the frame. Only GameObjects are destroyed in the project.
+        public static void Destroy(Object obj) { if (obj) Engine.doomed.Add((GameObject)obj); }
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -32,24 +32,13 @@ namespace UnityEngine
             if (g) g.kept = true;
         }
 
-        public static Object FindObjectOfType(Type type, bool includeInactive = false) =>
-            FindObjectsOfType(type, includeInactive).FirstOrDefault();
+        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-        public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object =>
-            FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
+        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 
-        // Scene objects only (no assets); inactive ones when asked, as Unity does.
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive = false)
-        {
-            var r = new List<Object>();
-            foreach (var g in Engine.all)
-                if (!g.Asset && (includeInactive || g.activeInHierarchy))
-                {
-                    if (type.IsInstanceOfType(g)) r.Add(g);
-                    r.AddRange(g.comps.Where(type.IsInstanceOfType));
-                }
-            return r.ToArray();
-        }
+        // Components of active scene objects only (no assets), as Unity does.
+        public static Object[] FindObjectsOfType(Type type) =>
+            Engine.all.Where(g => !g.Asset && g.activeInHierarchy).SelectMany(g => g.comps.Where(type.IsInstanceOfType)).ToArray();
     }
 
     public sealed class GameObject : Object
@@ -61,7 +50,7 @@ namespace UnityEngine
         public string tag = "Untagged";
         public Transform transform { get; }
 
-        public GameObject(string name = "New Game Object")
+        public GameObject(string name)
         {
             this.name = name;
             Attach(transform = new RectTransform());
@@ -122,7 +111,6 @@ namespace UnityEngine
         internal GameObject go;
         public GameObject gameObject => go;
         public Transform transform => go.transform;
-        public string tag { get => go.tag; set => go.tag = value; }
         public override string name { get => go.name; set => go.name = value; }
         public T GetComponent<T>() => go.GetComponent<T>();
     }
@@ -158,9 +146,9 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
     }
 
+    // No scene or prefab of the project holds one.
     public class TextAsset : Object
     {
-        public TextAsset(string text) { this.text = text; }
         public string text { get; }
     }
 }

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     // Prints "[Level] message" to standard output and raises Application.logMessageReceived.
     public static class Debug
@@ -59,7 +59,7 @@ namespace UnityEngine
         static void Set(string key, object value) { Map()[key] = value; System.IO.File.WriteAllText(File, JsonConvert.SerializeObject(map)); }
         internal static void Clear() => dir = null;
 
-        public static int GetInt(string key, int defaultValue = 0) => Map().TryGetValue(key, out var v) && v is long l ? (int)l : defaultValue;
+        public static int GetInt(string key, int defaultValue) => Map().TryGetValue(key, out var v) && v is long l ? (int)l : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Map().TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static void SetInt(string key, int value) => Set(key, (long)value);
         public static void SetString(string key, string value) => Set(key, value);
@@ -93,12 +93,7 @@ namespace UnityEngine
         internal static void Clear() => SetResolution(1920, 1080, true);
     }
 
-    public enum KeyCode
-    {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow, RightShift = 303, LeftShift
-    }
+    public enum KeyCode { Tab = 9, RightShift = 303, LeftShift }
 
     // Call the host setters from the loop's thread (between frames).
     public static class Input

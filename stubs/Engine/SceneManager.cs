@@ -2,7 +2,7 @@
 // kept by DontDestroyOnLoad (and not an asset) and calling the builder the host registered with Engine.RegisterScene.
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
@@ -11,8 +11,7 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) =>
-            Engine.LoadScene(sceneName, mode == LoadSceneMode.Additive);
+        public static void LoadScene(string sceneName) => Engine.LoadScene(sceneName);
         public static Scene GetActiveScene() => new Scene { name = Engine.active };
     }
 }

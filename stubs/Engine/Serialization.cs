@@ -16,8 +16,7 @@ namespace UnityEngine
     {
         static readonly JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new FieldsOnly() };
 
-        public static string ToJson(object obj, bool prettyPrint = false) =>
-            JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
+        public static string ToJson(object obj) => JsonConvert.SerializeObject(obj, settings);
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, settings);
 
         // The fields Unity serializes: instance, not readonly or [NonSerialized], public or [SerializeField], of a type it keeps.
@@ -52,15 +51,10 @@ namespace UnityEngine
 
     public partial class Object
     {
+        // The project copies GameObjects only.
         public static T Instantiate<T>(T original, Transform parent = null) where T : Object
         {
-            if (!(original is GameObject) && !(original is Component))
-            {
-                var o = (Object)original.MemberwiseClone();
-                o.name = original.name + "(Clone)";
-                return (T)o;
-            }
-            var src = original as GameObject ?? ((Component)(Object)original).gameObject;
+            var src = (GameObject)(Object)original;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             Engine.hold++;
             try

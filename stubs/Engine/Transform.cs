@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
+    public enum Space { World }
 
     public class Transform : Component, IEnumerable
     {
@@ -25,7 +25,7 @@ namespace UnityEngine
 
         public Vector3 eulerAngles => Wrap(up == null ? localEulerAngles : up.eulerAngles + localEulerAngles);
 
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self) =>
+        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) =>
             localEulerAngles = Wrap(localEulerAngles + new Vector3(xAngle, yAngle, zAngle));
 
         static float Wrap(float a) => (a % 360 + 360) % 360;

@@ -15,9 +15,9 @@ namespace Unity.Services.Lobbies
 {
     public interface ILobbyService
     {
-        Task<Lobby> CreateLobbyAsync(string lobbyName, int maxPlayers, CreateLobbyOptions options = null);
-        Task<QueryResponse> QueryLobbiesAsync(QueryLobbiesOptions options = null);
-        Task<Lobby> JoinLobbyByIdAsync(string lobbyId, JoinLobbyByIdOptions options = null);
+        Task<Lobby> CreateLobbyAsync(string lobbyName, int maxPlayers, CreateLobbyOptions options);
+        Task<QueryResponse> QueryLobbiesAsync(QueryLobbiesOptions options);
+        Task<Lobby> JoinLobbyByIdAsync(string lobbyId, JoinLobbyByIdOptions options);
         Task<Lobby> GetLobbyAsync(string lobbyId);
         Task<Lobby> UpdateLobbyAsync(string lobbyId, UpdateLobbyOptions options);
         Task RemovePlayerAsync(string lobbyId, string playerId);
@@ -44,7 +44,7 @@ namespace Unity.Services.Lobbies
             public Dictionary<string, DateTime> Heartbeats = new Dictionary<string, DateTime>();
         }
 
-        // Unity's REST shape: camelCase names, visibility as "public"/"member"/"private".
+        // Unity's REST shape: camelCase names, visibility as "public"/"member".
         private static readonly JsonSerializerSettings RestJson = new JsonSerializerSettings
         {
             ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy() },
@@ -98,19 +98,12 @@ namespace Unity.Services.Lobbies
             lobby = JsonConvert.DeserializeObject<Lobby>(JsonConvert.SerializeObject(lobby));
             bool member = lobby.Players.Exists(p => p.Id == Me);
             foreach (string key in lobby.Data.Keys.ToList())
-            {
-                var visibility = lobby.Data[key].Visibility;
-                if (visibility == DataObject.VisibilityOptions.Member && !member ||
-                    visibility == DataObject.VisibilityOptions.Private && lobby.HostId != Me)
+                if (lobby.Data[key].Visibility == DataObject.VisibilityOptions.Member && !member)
                     lobby.Data.Remove(key);
-            }
             return lobby;
         }
 
-        private static LobbyServiceException Error(LobbyExceptionReason reason, string message) =>
-            new LobbyServiceException(reason, message);
-
-        public Task<Lobby> CreateLobbyAsync(string lobbyName, int maxPlayers, CreateLobbyOptions options = null) => Run(() =>
+        public Task<Lobby> CreateLobbyAsync(string lobbyName, int maxPlayers, CreateLobbyOptions options) => Run(() =>
         {
             var lobby = new Lobby
             {
@@ -118,30 +111,26 @@ namespace Unity.Services.Lobbies
                 Name = lobbyName,
                 LobbyCode = Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant(),
                 MaxPlayers = maxPlayers,
-                IsPrivate = options?.IsPrivate ?? false,
+                IsPrivate = options.IsPrivate ?? false,
                 HostId = Me,
                 Created = DateTime.UtcNow,
-                Players = { new Player { Id = Me } }
+                Players = { new Player { Id = Me } },
+                Data = options.Data
             };
-            foreach (var entry in options?.Data ?? new Dictionary<string, DataObject>())
-                lobby.Data[entry.Key] = entry.Value;
             CloudStore.Change<LobbyStore.Table>("lobbies", table => { table.Lobbies[lobby.Id] = lobby; });
             return Seen(lobby);
         });
 
-        public Task<QueryResponse> QueryLobbiesAsync(QueryLobbiesOptions options = null) => Run(() =>
+        // Newest first, the order the project asks for.
+        public Task<QueryResponse> QueryLobbiesAsync(QueryLobbiesOptions options) => Run(() => new QueryResponse
         {
-            options = options ?? new QueryLobbiesOptions();
-            var lobbies = LobbyStore.Read().Lobbies.Values.Where(l => !l.IsPrivate).OrderByDescending(l => l.Created).ToList();
-            if (options.Order != null && options.Order.Exists(o => o.Field == QueryOrder.FieldOptions.Created && o.Asc))
-                lobbies.Reverse();
-            return new QueryResponse { Results = lobbies.Take(options.Count).Select(Seen).ToList() };
+            Results = LobbyStore.Read().Lobbies.Values.Where(l => !l.IsPrivate).OrderByDescending(l => l.Created).Take(options.Count).Select(Seen).ToList()
         });
 
-        public Task<Lobby> JoinLobbyByIdAsync(string lobbyId, JoinLobbyByIdOptions options = null) => Run(() => Seen(LobbyStore.Edit(lobbyId, (lobby, table) =>
+        public Task<Lobby> JoinLobbyByIdAsync(string lobbyId, JoinLobbyByIdOptions options) => Run(() => Seen(LobbyStore.Edit(lobbyId, (lobby, table) =>
         {
             if (lobby.Players.Exists(p => p.Id == Me)) return;
-            if (lobby.AvailableSlots <= 0) throw Error(LobbyExceptionReason.LobbyFull, "Lobby is full");
+            if (lobby.AvailableSlots <= 0) throw new LobbyServiceException(LobbyExceptionReason.LobbyFull, "Lobby is full");
             lobby.Players.Add(new Player { Id = Me });
         })));
 
@@ -149,8 +138,8 @@ namespace Unity.Services.Lobbies
 
         public Task<Lobby> UpdateLobbyAsync(string lobbyId, UpdateLobbyOptions options) => Run(() => Seen(LobbyStore.Edit(lobbyId, (lobby, table) =>
         {
-            if (lobby.HostId != Me) throw Error(LobbyExceptionReason.Forbidden, "Only the host can update the lobby");
-            foreach (var entry in options?.Data ?? new Dictionary<string, DataObject>())
+            if (lobby.HostId != Me) throw new LobbyServiceException(LobbyExceptionReason.Forbidden, "Only the host can update the lobby");
+            foreach (var entry in options.Data)
             {
                 if (entry.Value == null) lobby.Data.Remove(entry.Key);
                 else lobby.Data[entry.Key] = entry.Value;
@@ -161,7 +150,7 @@ namespace Unity.Services.Lobbies
         {
             LobbyStore.Edit(lobbyId, (lobby, table) =>
             {
-                if (playerId != Me && lobby.HostId != Me) throw Error(LobbyExceptionReason.Forbidden, "Only the host can remove other players");
+                if (playerId != Me && lobby.HostId != Me) throw new LobbyServiceException(LobbyExceptionReason.Forbidden, "Only the host can remove other players");
                 lobby.Players.RemoveAll(p => p.Id == playerId);
                 if (lobby.Players.Count == 0)
                 {
@@ -181,7 +170,7 @@ namespace Unity.Services.Lobbies
         {
             LobbyStore.Edit(lobbyId, null);
             if (!subscribed.Add(lobbyId))
-                throw Error(LobbyExceptionReason.AlreadySubscribedToLobby, "Already subscribed to lobby " + lobbyId);
+                throw new LobbyServiceException(LobbyExceptionReason.AlreadySubscribedToLobby, "Already subscribed to lobby " + lobbyId);
             return new LobbyEvents();
         });
 

@@ -27,7 +27,7 @@ namespace Unity.Services.Lobbies.Models
 
     public class DataObject
     {
-        public enum VisibilityOptions { Public, Member, Private }
+        public enum VisibilityOptions { Public, Member }
 
         public DataObject(VisibilityOptions visibility, string value)
         {
@@ -43,14 +43,8 @@ namespace Unity.Services.Lobbies.Models
     {
         public enum FieldOptions { Created }
 
-        public QueryOrder(bool asc, FieldOptions field)
-        {
-            Asc = asc;
-            Field = field;
-        }
-
-        public bool Asc { get; }
-        public FieldOptions Field { get; }
+        // The stand-in always orders newest first.
+        public QueryOrder(bool asc, FieldOptions field) { }
     }
 
     public class QueryResponse

@@ -51,8 +51,8 @@ namespace Unity.Netcode.Transports.UTP
 
 namespace Unity.Netcode
 {
-    public enum NetworkVariableReadPermission { Everyone, Owner }
-    public enum NetworkVariableWritePermission { Server, Owner }
+    public enum NetworkVariableReadPermission { Everyone }
+    public enum NetworkVariableWritePermission { Owner }
 
     // Only owned objects exist locally, so the owner's writes are all there is.
     public class NetworkVariable<T>
@@ -88,7 +88,7 @@ namespace Unity.Netcode
                 return;
             }
             manager.Session(s => s.Scene = sceneName);
-            SceneManager.LoadScene(sceneName, loadSceneMode);
+            SceneManager.LoadScene(sceneName);
         }
     }
 

@@ -25,7 +25,7 @@ namespace Unity.Services.Relay.Models
 
 namespace Unity.Services.Relay
 {
-    public enum RelayExceptionReason { Unknown, AllocationNotFound, JoinCodeNotFound }
+    public enum RelayExceptionReason { AllocationNotFound, JoinCodeNotFound }
 
     public class RelayServiceException : RequestFailedException
     {

@@ -15,9 +15,8 @@ namespace Unity.Services.Vivox
         public static double Level; // what the microphone hears, 0..1; the host sets it
     }
 
-    public enum ChatCapability { TextOnly, AudioOnly, TextAndAudio }
-    public enum AudioFadeModel { None, InverseByDistance, LinearByDistance, ExponentialByDistance }
-    public class LoginOptions { }
+    public enum ChatCapability { AudioOnly }
+    public enum AudioFadeModel { InverseByDistance }
     public class ChannelOptions { }
 
     public class Channel3DProperties
@@ -85,7 +84,7 @@ namespace Unity.Services.Vivox
 
         public Task InitializeAsync() => Task.CompletedTask;
 
-        public Task LoginAsync(LoginOptions options = null)
+        public Task LoginAsync()
         {
             IsLoggedIn = true;
             return Task.CompletedTask;
@@ -115,9 +114,9 @@ namespace Unity.Services.Vivox
         public void SetInputDeviceVolume(int value) { InputDeviceVolume = value; }
         public void SetOutputDeviceVolume(int value) { OutputDeviceVolume = value; }
 
-        public Task JoinEchoChannelAsync(string channelName, ChatCapability chatCapability, ChannelOptions channelOptions = null) => Join(channelName);
+        public Task JoinEchoChannelAsync(string channelName, ChatCapability chatCapability, ChannelOptions channelOptions) => Join(channelName);
 
-        public Task JoinPositionalChannelAsync(string channelName, ChatCapability chatCapability, Channel3DProperties positionalChannelProperties, ChannelOptions channelOptions = null) => Join(channelName);
+        public Task JoinPositionalChannelAsync(string channelName, ChatCapability chatCapability, Channel3DProperties positionalChannelProperties) => Join(channelName);
 
         Task Join(string channelName)
         {
@@ -137,7 +136,7 @@ namespace Unity.Services.Vivox
             return Task.CompletedTask;
         }
 
-        public void Set3DPosition(GameObject participantObject, string channelName, bool allowPanning = true)
+        public void Set3DPosition(GameObject participantObject, string channelName, bool allowPanning)
         {
             Position3D = participantObject.transform.position;
         }

@@ -24,9 +24,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         }
         public AsyncOperationStatus Status { get; }
         public TObject Result { get; }
-        public bool IsDone { get { return Status != AsyncOperationStatus.None; } }
         public object Current { get { return null; } }
-        public bool MoveNext() { return !IsDone; }
+        public bool MoveNext() { return false; } // done when made
         public void Reset() { }
     }
 }
@@ -40,29 +39,20 @@ namespace UnityEngine.AddressableAssets
         static readonly Dictionary<string, object> catalog = new Dictionary<string, object>();
 
         // Host call: makes an asset loadable under an address.
-        public static void Register(string address, object asset) { lock (catalog) catalog[address] = asset; }
+        public static void Register(string address, object asset) { catalog[address] = asset; }
 
-        // An unknown key (or one of another type) succeeds with an empty list, as Addressables does.
-        public static AsyncOperationHandle<IList<IResourceLocation>> LoadResourceLocationsAsync(object key, Type type = null)
+        // An unknown key succeeds with an empty list, as Addressables does. The project passes no type.
+        public static AsyncOperationHandle<IList<IResourceLocation>> LoadResourceLocationsAsync(object key, Type type)
         {
             var list = new List<IResourceLocation>();
-            object a;
-            if (Find(key as string, out a) && (type == null || type.IsInstanceOfType(a)))
-                list.Add(new Location { PrimaryKey = (string)key });
+            if (key is string k && catalog.ContainsKey(k)) list.Add(new Location { PrimaryKey = k });
             return new AsyncOperationHandle<IList<IResourceLocation>>(true, list);
         }
 
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(IResourceLocation location)
         {
-            object a;
-            bool ok = Find(location.PrimaryKey, out a) && a is TObject;
+            bool ok = catalog.TryGetValue(location.PrimaryKey, out object a) && a is TObject;
             return new AsyncOperationHandle<TObject>(ok, ok ? (TObject)a : default(TObject));
-        }
-
-        static bool Find(string key, out object asset)
-        {
-            asset = null;
-            lock (catalog) return key != null && catalog.TryGetValue(key, out asset);
         }
     }
 }

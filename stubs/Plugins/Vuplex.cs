@@ -3,7 +3,6 @@
 // callback with an empty result, posted to the loop's thread.
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -25,9 +24,7 @@ namespace Vuplex.WebView
         public void ExecuteJavaScript(string script, Action<string> resultCallback)
         {
             ExecutedScripts.Add(script);
-            if (resultCallback == null) return;
-            SynchronizationContext c = SynchronizationContext.Current;
-            if (c != null) c.Post(_ => resultCallback(""), null); else resultCallback("");
+            Engine.ctx.Post(_ => resultCallback(""), null);
         }
     }
 

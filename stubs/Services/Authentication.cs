@@ -26,7 +26,6 @@ namespace Unity.Services.Authentication
     public interface IAuthenticationService
     {
         bool SessionTokenExists { get; }
-        bool IsSignedIn { get; }
         bool IsAuthorized { get; }
         string PlayerId { get; }
         string PlayerName { get; }
@@ -35,9 +34,9 @@ namespace Unity.Services.Authentication
         Task SignInWithUsernamePasswordAsync(string username, string password);
         Task SignInAnonymouslyAsync();
         Task<PlayerInfo> GetPlayerInfoAsync();
-        Task<string> GetPlayerNameAsync(bool autoGenerate = true);
+        Task<string> GetPlayerNameAsync(bool autoGenerate);
         Task<string> UpdatePlayerNameAsync(string playerName);
-        void SignOut(bool clearCredentials = false);
+        void SignOut(bool clearCredentials);
         Task DeleteAccountAsync();
     }
 
@@ -73,7 +72,6 @@ namespace Unity.Services.Authentication
 
         static string TokenFile => Path.Combine(Folders.Device, "session_token");
         public bool SessionTokenExists => File.Exists(TokenFile);
-        public bool IsSignedIn => playerId != null;
         public bool IsAuthorized => playerId != null;
         public string PlayerId => playerId;
         public string PlayerName => Me()?.Name;
@@ -120,7 +118,8 @@ namespace Unity.Services.Authentication
 
         public async Task<PlayerInfo> GetPlayerInfoAsync() => new PlayerInfo { Username = Mine(Accounts.Read()).Username };
 
-        public async Task<string> GetPlayerNameAsync(bool autoGenerate = true) => autoGenerate ? Name(null) : Mine(Accounts.Read()).Name;
+        // The project always asks with autoGenerate: a player without a name gets one.
+        public async Task<string> GetPlayerNameAsync(bool autoGenerate) => Name(null);
 
         public async Task<string> UpdatePlayerNameAsync(string playerName) =>
             Name(string.IsNullOrEmpty(playerName) || playerName.Length > 50 || playerName.Any(char.IsWhiteSpace)
@@ -142,10 +141,11 @@ namespace Unity.Services.Authentication
             return name;
         }
 
-        public void SignOut(bool clearCredentials = false)
+        // The project always clears the credentials.
+        public void SignOut(bool clearCredentials)
         {
             playerId = null;
-            if (!clearCredentials || !SessionTokenExists) return;
+            if (!SessionTokenExists) return;
             string token = File.ReadAllText(TokenFile);
             CloudStore.Change<Accounts>("auth", s => s.Sessions.Remove(token));
             File.Delete(TokenFile);

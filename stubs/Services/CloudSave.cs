@@ -15,9 +15,8 @@ namespace Unity.Services.CloudSave.Models
 {
     public class Item
     {
-        public Item(string key, string json) { Key = key; Value = new JsonObject(json); }
+        public Item(string json) { Value = new JsonObject(json); }
 
-        public string Key { get; }
         public JsonObject Value { get; }
     }
 
@@ -73,7 +72,7 @@ namespace Unity.Services.CloudSave
         {
             string me = Me();
             var data = CloudStore.Read<Saves>("cloudsave").Players.GetValueOrDefault(me) ?? new();
-            return keys.Where(data.ContainsKey).ToDictionary(k => k, k => new Item(k, data[k]));
+            return keys.Where(data.ContainsKey).ToDictionary(k => k, k => new Item(data[k]));
         }
 
         public async Task DeleteAsync(string key) => Change(d => d.Remove(key));

@@ -10,14 +10,7 @@ namespace UnityEngine.EventSystems
         private static readonly List<EventSystem> enabledSystems = new List<EventSystem>();
 
         // As in Unity: the first enabled EventSystem.
-        public static EventSystem current
-        {
-            get
-            {
-                enabledSystems.RemoveAll(e => e == null);
-                return enabledSystems.Count > 0 ? enabledSystems[0] : null;
-            }
-        }
+        public static EventSystem current => enabledSystems.Count > 0 ? enabledSystems[0] : null;
 
         public GameObject currentSelectedGameObject { get; private set; }
 

@@ -17,38 +17,19 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+        public enum ContentType { Standard, Password }
 
         [SerializeField] private string m_Text = "";
         [SerializeField] private ContentType m_ContentType;
-        [SerializeField] private TMP_Text m_TextComponent;
-        [SerializeField] private UnityEvent<string> m_OnValueChanged = new UnityEvent<string>();
         [SerializeField] private UnityEvent<string> m_OnEndEdit = new UnityEvent<string>();
 
-        public UnityEvent<string> onValueChanged => m_OnValueChanged;
         // Raised with the text when the player ends an edit (Enter or leaving the field).
         public UnityEvent<string> onEndEdit => m_OnEndEdit;
-        // The label that shows the text, masked while contentType is Password.
-        public TMP_Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
-        // As in TMP, a new content type shows in the label from the next label update.
         public ContentType contentType { get => m_ContentType; set => m_ContentType = value; }
-        public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
-
-        private void SetText(string input, bool notify)
-        {
-            input = input ?? "";
-            if (m_Text == input) return;
-            m_Text = input;
-            if (notify) m_OnValueChanged.Invoke(input);
-            ForceLabelUpdate();
-        }
-
-        public void ForceLabelUpdate()
-        {
-            if (m_TextComponent != null)
-                m_TextComponent.text = m_ContentType == ContentType.Password ? new string('*', m_Text.Length) : m_Text;
-        }
+        public string text { get => m_Text; set => m_Text = value ?? ""; }
+        public void SetTextWithoutNotify(string input) => text = input;
+        // No label is drawn, so there is nothing to update.
+        public void ForceLabelUpdate() { }
     }
 
     public class TMP_Dropdown : Selectable
@@ -57,7 +38,6 @@ namespace TMPro
         public class OptionData
         {
             public string text;
-            public OptionData() { }
             public OptionData(string text) => this.text = text;
         }
 

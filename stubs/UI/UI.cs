@@ -24,7 +24,7 @@ namespace UnityEngine.UI
     [Serializable]
     public struct Navigation
     {
-        public enum Mode { None, Horizontal, Vertical, Automatic, Explicit }
+        public enum Mode { None, Explicit }
         public Mode mode;
         public Selectable selectOnUp, selectOnDown;
     }
@@ -37,11 +37,6 @@ namespace UnityEngine.UI
         // Only explicit links are followed: there is no layout to search.
         public Selectable FindSelectableOnUp() => m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnUp : null;
         public Selectable FindSelectableOnDown() => m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnDown : null;
-
-        public void Select()
-        {
-            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
-        }
     }
 
     public class Button : Selectable
@@ -56,14 +51,15 @@ namespace UnityEngine.UI
         [SerializeField] private UnityEvent<bool> m_OnValueChanged = new UnityEvent<bool>();
 
         public UnityEvent<bool> onValueChanged => m_OnValueChanged;
-        public bool isOn { get => m_IsOn; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
-        private void Set(bool value, bool notify)
+        public bool isOn
         {
-            if (m_IsOn == value) return;
-            m_IsOn = value;
-            if (notify) m_OnValueChanged.Invoke(value);
+            get => m_IsOn;
+            set
+            {
+                if (m_IsOn == value) return;
+                m_IsOn = value;
+                m_OnValueChanged.Invoke(value);
+            }
         }
     }
 
@@ -102,8 +98,7 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        // A click puts the field in edit mode.
-        public bool isFocused { get; private set; }
-        public void OnPointerClick(PointerEventData eventData) => isFocused = true;
+        // The project's scenes hold no legacy field, so nothing is focused.
+        public void OnPointerClick(PointerEventData eventData) { }
     }
 }
