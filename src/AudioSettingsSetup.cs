@@ -131,11 +131,12 @@ public class AudioSettingsSetup : MonoBehaviour
 
     /// <summary>
     /// Sets the flag before joining so the meter activates as soon as the self participant is
-    /// added.
+    /// added. The input is unmuted while the test runs, since a muted input gives no energy.
     /// </summary>
     public async void StartMicrophoneTest()
     {
         isTestingInput = true;
+        VivoxService.Instance.UnmuteInputDevice();
         await VivoxService.Instance.JoinEchoChannelAsync("InputTest", ChatCapability.AudioOnly, null);
     }
 
@@ -153,5 +154,6 @@ public class AudioSettingsSetup : MonoBehaviour
         // Not awaited; the flag and participant are cleared first so Update stops reading energy
         // straight away.
         VivoxService.Instance.LeaveChannelAsync("InputTest");
+        SettingsManager.ApplyVoiceMode();
     }
 }

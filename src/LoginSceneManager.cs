@@ -76,6 +76,8 @@ public class LoginSceneManager : MonoBehaviour
     }
     public void LoadGame(bool withTransition)
     {
+        // Every sign-in ends here: a player without a username is a guest.
+        SettingsManager.IsGuest = AuthenticationService.Instance.PlayerInfo.Username == null;
         // Skips the fade when the transition component is disabled, because its coroutines could
         // not run.
         if (withTransition && transition.isActiveAndEnabled)
@@ -220,6 +222,7 @@ public class LoginSceneManager : MonoBehaviour
             await AuthenticationService.Instance.GetPlayerInfoAsync();
             await AuthenticationService.Instance.GetPlayerNameAsync(true);
             await VivoxService.Instance.InitializeAsync();
+            await twitchLinker.DownloadTwitchToken();
 
             Debug.Log($"[LoginSceneManager] Signed Up with playerId {AuthenticationService.Instance.PlayerId}");
 
@@ -305,6 +308,7 @@ public class LoginSceneManager : MonoBehaviour
             await AuthenticationService.Instance.GetPlayerInfoAsync();
             await AuthenticationService.Instance.GetPlayerNameAsync(true);
             await VivoxService.Instance.InitializeAsync();
+            await twitchLinker.DownloadTwitchToken();
 
             Debug.Log($"Anonymous sign in as {AuthenticationService.Instance.PlayerInfo.Username}");
             Debug.Log("PlayerID: " + AuthenticationService.Instance.PlayerId);

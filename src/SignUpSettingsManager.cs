@@ -35,6 +35,11 @@ public class SignUpSettingsManager : MonoBehaviour
             return;
         }
 
+        if (CurrentStep == SignUpSettingsSteps.LinkAccount)
+        {
+            linkPanel.SetActive(false);
+            twitchLinker.StopHttpListener();
+        }
         CurrentStep++;
         Debug.Log($"[SignUpSettingsManager] Step {CurrentStep}");
         switch (CurrentStep)

@@ -77,6 +77,8 @@ public class LoginTests : Flows
         Assert.True(SettingsManager.IsGuest);
         Assert.True(Until(() => Field("AccountEmail") == "None"));
         Assert.Equal(("Guest", "Guest"), (Field("AccountName"), Field("AccountUsername")));
+        Restart();
+        Assert.True(Until(() => Field("AccountEmail") == "None"));
     }
 
     [Fact]
@@ -109,7 +111,6 @@ public class LoginTests : Flows
     [Fact]
     public void SetupLinksTwitchTestsMicrophoneAndEnters()
     {
-        SettingsManager.SaveVoiceMode(VoiceMode.Auto);
         SignUp("neo@home");
         var step = Get<InterStepManager>();
         step.OnClick();
@@ -132,9 +133,24 @@ public class LoginTests : Flows
         step.OnClick();
         Assert.Equal("Set Up Complete!", Text("titleText"));
         Assert.Empty(V.TransmittingChannels);
+        Assert.True(V.IsInputDeviceMuted);
         step.OnClick();
         Assert.True(Until(() => Scene == "StartupScene"));
         Assert.Equal("mic-1", SettingsManager.LoadInputDeviceID());
+    }
+
+    [Fact]
+    public void SkippedLinkStepHidesPanelAndStopsListening()
+    {
+        SignUp("neo@home");
+        var step = Get<InterStepManager>();
+        step.OnClick();
+        Get<TwitchAccountLink>().StartLinking();
+        step.OnClick();
+        step.OnClick();
+        Assert.Null(GameObject.Find("linkPanel"));
+        Assert.NotNull(GameObject.Find("audioPanel"));
+        Assert.False(Get<TwitchAccountLink>().IsLinking);
     }
 
     [Fact]

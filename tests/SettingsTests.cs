@@ -120,18 +120,30 @@ public class SettingsTests : Flows
     {
         SignUp("neo@home");
         Load("StartupScene");
-        Engine.Run(0.2f);
-        Get<SettingsSceneManager>().OnLogOutPressed();
-        Assert.True(Until(() => Scene == "LoginScene"));
+        Get<SettingsSceneManager>().OnTwitchPressed();
+        Authorize("pixelharbor");
+        Assert.True(Until(() => TwitchChatConnect.accountName == "pixelharbor"));
+        LogOut();
         Assert.False(Auth.SessionTokenExists);
+        Get<LoginSceneManager>().Login(true);
+        Assert.True(Until(() => Scene == "StartupScene" && Text("TwitchUsername") == "Not Linked"));
+        Assert.Null(NetworkTools.TwitchToken);
+        LogOut();
         SignInAgain();
         Assert.True(Until(() => Scene == "StartupScene"));
-        Engine.Run(0.2f);
+        Assert.True(Until(() => Field("AccountUsername") == "neo@home"));
         Get<SettingsSceneManager>().OnDeleteAccount();
         Assert.True(Until(() => Scene == "LoginScene"));
         Assert.False(Auth.SessionTokenExists);
         SignInAgain();
         Assert.True(Until(() => Text("responseText") == "Invalid username or password"));
+    }
+
+    private void LogOut()
+    {
+        Engine.Run(0.2f);
+        Get<SettingsSceneManager>().OnLogOutPressed();
+        Assert.True(Until(() => Scene == "LoginScene"));
     }
 
     private static void SignInAgain()
