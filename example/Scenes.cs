@@ -102,6 +102,38 @@ public static class Scenes
         Set(social, "IncomingRequestsListPrefab", incomingPrefab);
         Set(social, "OutgoingRequestsListPrefab", outgoingPrefab);
 
+        Settings();
+
+        GameObject creator = Root("CharacterCreator", typeof(CharacterCreator), typeof(WardrobeAddressables), typeof(CharacterUIController), typeof(CharacterCustomizer));
+        Child(creator, "avatar").AddComponent<DynamicCharacterAvatar>().activeRace.name = "HumanMale";
+        foreach (string slot in new[] { "Hair", "Shirt", "Pants", "Shoes" })
+        {
+            Set(creator, "male" + slot, recipes.Where(r => r.name.StartsWith("Male" + slot)).ToArray());
+            Set(creator, "female" + slot, recipes.Where(r => r.name.StartsWith("Female" + slot)).ToArray());
+        }
+        Set(creator, "malePanels", new[] { Child(creator, "MaleOptions") });
+        Set(creator, "femalePanels", new[] { Child(creator, "FemaleOptions") });
+        Set(creator, "colorDropdowns", recipes.Select(r => new CharacterCustomizer.RecipeColorDropdown { recipeName = r.name, dropdown = Child(creator, r.name + "Colors") }).ToList());
+        Set(creator, "rotateFactor", 1f);
+        foreach (string name in new[] { "heightSlider", "muscleSlider", "weightSlider" })
+            Child(creator, name).AddComponent<Slider>().maxValue = 1;
+
+        Size(Root("ProgressBarManager", typeof(ProgressBarManager)), "progressBarMask", 400, 20);
+        Root("UsumeNetworkManagerUI", typeof(UsumeNetworkManagerUI));
+    }
+
+    private static void GameScene()
+    {
+        Root("TheaterManager", typeof(TheaterManager));
+        Child(roots[0], "screen").AddComponent<CanvasWebViewPrefab>();
+        Root("StreamerMenuLoader", typeof(StreamerMenuLoader));
+        Root("ChatManager", typeof(ChatManager));
+        Settings();
+    }
+
+    /// <summary>The settings screen, in the main menu and in the theater.</summary>
+    private static void Settings()
+    {
         GameObject settings = Root("SettingsSceneManager", typeof(SettingsSceneManager), typeof(TwitchAccountLink));
         var canvases = new List<SettingsSceneManager.CategoryCanvas>();
         var toggles = new List<SettingsSceneManager.CategoryToggle>();
@@ -129,31 +161,6 @@ public static class Scenes
         }
         Child(Child(settings, "WindowmodeDropdown"), "dropdown").AddComponent<TMP_Dropdown>().AddOptions(new List<string> { "Fullscreen", "Windowed" });
         Child(Child(settings, "VoiceModeDropdown"), "dropdown").AddComponent<TMP_Dropdown>().AddOptions(Enum.GetNames(typeof(VoiceMode)).ToList());
-
-        GameObject creator = Root("CharacterCreator", typeof(CharacterCreator), typeof(WardrobeAddressables), typeof(CharacterUIController), typeof(CharacterCustomizer));
-        Child(creator, "avatar").AddComponent<DynamicCharacterAvatar>().activeRace.name = "HumanMale";
-        foreach (string slot in new[] { "Hair", "Shirt", "Pants", "Shoes" })
-        {
-            Set(creator, "male" + slot, recipes.Where(r => r.name.StartsWith("Male" + slot)).ToArray());
-            Set(creator, "female" + slot, recipes.Where(r => r.name.StartsWith("Female" + slot)).ToArray());
-        }
-        Set(creator, "malePanels", new[] { Child(creator, "MaleOptions") });
-        Set(creator, "femalePanels", new[] { Child(creator, "FemaleOptions") });
-        Set(creator, "colorDropdowns", recipes.Select(r => new CharacterCustomizer.RecipeColorDropdown { recipeName = r.name, dropdown = Child(creator, r.name + "Colors") }).ToList());
-        Set(creator, "rotateFactor", 1f);
-        foreach (string name in new[] { "heightSlider", "muscleSlider", "weightSlider" })
-            Child(creator, name).AddComponent<Slider>().maxValue = 1;
-
-        Size(Root("ProgressBarManager", typeof(ProgressBarManager)), "progressBarMask", 400, 20);
-        Root("UsumeNetworkManagerUI", typeof(UsumeNetworkManagerUI));
-    }
-
-    private static void GameScene()
-    {
-        Root("TheaterManager", typeof(TheaterManager));
-        Child(roots[0], "screen").AddComponent<CanvasWebViewPrefab>();
-        Root("StreamerMenuLoader", typeof(StreamerMenuLoader));
-        Root("ChatManager", typeof(ChatManager));
     }
 
     /// <summary>Prefabs and wardrobe assets, kept across scenes as assets are.</summary>

@@ -10,8 +10,7 @@ public class MuteManager : NetworkBehaviour
 
     private string buttonName = "Mute";
     /// <summary>
-    /// This flag tracks only this button, so muting done elsewhere (for example by voice mode) is
-    /// not reflected.
+    /// Taken from the input's state at spawn (voice mode may have muted it), then kept by this button.
     /// </summary>
     private bool isMuted = false;
 
@@ -22,6 +21,8 @@ public class MuteManager : NetworkBehaviour
             enabled = false;
             return;
         }
+        isMuted = VivoxService.Instance.IsInputDeviceMuted;
+        buttonName = isMuted ? "Unmute" : "Mute";
     }
 
     private void OnGUI()

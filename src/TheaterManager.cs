@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -19,7 +20,10 @@ public class TheaterManager : MonoBehaviour
 
         await screen.WaitUntilInitialized();
         string page = new Uri(Path.Combine(Application.streamingAssetsPath, "stream.html")).AbsoluteUri;
-        screen.WebView.LoadUrl($"{page}?channel={Uri.EscapeDataString(LobbyManager.Instance.GetStreamerName())}");
+        // The saved volume, streamer scaled by master as SettingsManager.ApplyVolume computes it.
+        float volume = SettingsManager.LoadStreamerVolume() * (SettingsManager.LoadMasterVolume() / 100f) / 100;
+        screen.WebView.LoadUrl($"{page}?channel={Uri.EscapeDataString(LobbyManager.Instance.GetStreamerName())}" +
+            $"&volume={volume.ToString(CultureInfo.InvariantCulture)}");
     }
 
     private void OnDestroy()

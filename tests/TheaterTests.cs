@@ -162,6 +162,7 @@ public class TheaterTests : Play
         string file = File.ReadAllText(DataFile);
         try
         {
+            SettingsManager.SaveStreamerVolume(40);
             Card().Join();
             Assert.True(Until(() => Scene == "GameScene"));
             var menu = Get<StreamerMenuLoader>();
@@ -176,9 +177,9 @@ public class TheaterTests : Play
             }
 
             IWebView web = Part<CanvasWebViewPrefab>(Get<TheaterManager>(), "screen").WebView;
-            Assert.EndsWith("/stream.html?channel=pixelharbor", web.Url);
-            SettingsManager.SaveStreamerVolume(40);
-            Assert.Contains("window.updateDesiredVolume(0.4)", web.ExecutedScripts.Last());
+            Assert.EndsWith("/stream.html?channel=pixelharbor&volume=0.4", web.Url);
+            GameObject.Find("StreamerVolumeSlider").GetComponentsInChildren<Slider>()[0].value = 70;
+            Assert.Contains("window.updateDesiredVolume(0.7)", web.ExecutedScripts.Last());
 
             Transform player = GameObject.Find("Player(Clone)").transform;
             var cam = Part<FollowCam>(player, "cam");
@@ -192,7 +193,7 @@ public class TheaterTests : Play
             Assert.Contains("MainChat", VivoxService.Instance.TransmittingChannels);
             Assert.True(VivoxService.Instance.Position3D.z > 3);
 
-            foreach (var (label, muted) in new[] { ("Mute", true), ("Unmute", false), ("Mute", true) })
+            foreach (var (label, muted) in new[] { ("Unmute", false), ("Mute", true) })
             {
                 GUILayout.Click(label);
                 Engine.Frame();
