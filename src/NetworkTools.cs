@@ -8,12 +8,13 @@ using UnityEngine;
 using UnityEngine.Networking;
 
 /// <summary>
-/// Twitch lookups (stream info, images) with the linked account's token, and the player's
-/// registration data in Cloud Save.
+/// Twitch lookups (stream info, images) with the linked account's token, else an app token, and
+/// the player's registration data in Cloud Save.
 /// </summary>
 public static class NetworkTools
 {
     public const string CLIENT_ID = "YOUR_TWITCH_CLIENT_ID";
+    public const string CLIENT_SECRET = "YOUR_TWITCH_CLIENT_SECRET";
     private const string EMAIL_KEY = "email";
     private const string BIRTH_DATE_KEY = "dateOfBirth";
 
@@ -21,6 +22,7 @@ public static class NetworkTools
     /// The linked account's access token, set by TwitchAccountLink; Twitch calls carry it.
     /// </summary>
     public static string TwitchToken;
+    private static string appToken;
 
     public static string TwitchAuthUrl => SettingsManager.GetSetting("TWITCH_AUTH_URL") ?? "https://id.twitch.tv/oauth2";
     private static string TwitchApiUrl => SettingsManager.GetSetting("TWITCH_API_URL") ?? "https://api.twitch.tv/helix";
@@ -147,9 +149,18 @@ public static class NetworkTools
     private static async Task<JToken> GetTwitchData(string query)
     {
         UnityWebRequest request = UnityWebRequest.Get($"{TwitchApiUrl}/{query}");
-        request.SetRequestHeader("Authorization", "Bearer " + TwitchToken);
+        request.SetRequestHeader("Authorization", "Bearer " + (TwitchToken ?? await AppToken()));
         request.SetRequestHeader("Client-Id", CLIENT_ID);
         return (await GetJson(request))["data"].FirstOrDefault();
+    }
+
+    /// <summary>
+    /// Twitch's client-credentials grant, asked once: public data for players without a linked account.
+    /// </summary>
+    private static async Task<string> AppToken()
+    {
+        return appToken ??= (string)(await GetJson(new UnityWebRequest($"{TwitchAuthUrl}/token?client_id={CLIENT_ID}" +
+            $"&client_secret={CLIENT_SECRET}&grant_type=client_credentials", "POST") { downloadHandler = new DownloadHandlerBuffer() }))["access_token"];
     }
 
     /// <summary>

@@ -21,15 +21,12 @@ public abstract class Play : Harness
 {
     protected static NetworkManager Net => NetworkManager.Singleton;
 
+    /// <summary>A player without a Twitch link, at the theater list.</summary>
     protected void Viewer(string user)
     {
         NewProcess();
         SignUp(user);
         Load("StartupScene");
-        Get<SettingsSceneManager>().OnTwitchPressed();
-        Authorize("quietcomet");
-        Assert.True(Until(() => TwitchChatConnect.accountName == "quietcomet"));
-        Get<TheaterMenuManager>().Refresh();
     }
 
     protected static T Wait<T>(Task<T> t) { Wait((Task)t); return t.Result; }
