@@ -166,6 +166,11 @@ public static class Program
     {
         if (type == typeof(string)) return text;
         if (type.IsEnum) return Enum.Parse(type, text, true);
+        if (type == typeof(Color))
+        {
+            float[] c = text.Split(',').Select(x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            return new Color(c[0], c[1], c[2], c[3]);
+        }
         if (type == typeof(GameObject)) return GameObject.Find(text);
         if (typeof(Component).IsAssignableFrom(type)) return Resolve(text) is GameObject go ? go.GetComponent(type) : Resolve(text);
         return System.Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);

@@ -66,6 +66,13 @@ public static class Scenes
         string[] fields = { "username", "password", "passwordVerify", "email", "dobDay", "dobMonth", "dobYear" };
         TMP_InputField[] inputs = fields.Select(f => Child(login, f).AddComponent<TMP_InputField>()).ToArray();
         inputs[1].gameObject.AddComponent<PasswordShowToggle>();
+        foreach (string eye in new[] { "openEye", "closedEye" })
+        {
+            // Blank placeholders for the eye icons.
+            Sprite sprite = Sprite.Create(new Texture2D(16, 16), new Rect(0, 0, 16, 16), new Vector2(0.5f, 0.5f));
+            sprite.name = eye;
+            Set(inputs[1].gameObject, eye, sprite);
+        }
         for (int i = 0; i < inputs.Length; i++)
         {
             inputs[i].navigation = new Navigation
@@ -105,7 +112,12 @@ public static class Scenes
         Settings();
 
         GameObject creator = Root("CharacterCreator", typeof(CharacterCreator), typeof(WardrobeAddressables), typeof(CharacterUIController), typeof(CharacterCustomizer));
-        Child(creator, "avatar").AddComponent<DynamicCharacterAvatar>().activeRace.name = "HumanMale";
+        var avatar = Child(creator, "avatar").AddComponent<DynamicCharacterAvatar>();
+        avatar.activeRace.name = "HumanMale";
+        // The scene's listeners: the option panels follow each build of the avatar.
+        var ui = creator.GetComponent<CharacterUIController>();
+        avatar.CharacterCreated.AddListener(_ => ui.ChangeGenderUI());
+        avatar.CharacterUpdated.AddListener(_ => ui.ChangeGenderUI());
         foreach (string slot in new[] { "Hair", "Shirt", "Pants", "Shoes" })
         {
             Set(creator, "male" + slot, recipes.Where(r => r.name.StartsWith("Male" + slot)).ToArray());

@@ -28,10 +28,14 @@ public class CharacterTests : Play
         cc.ChangeHair(1);
         Assert.Equal("MaleHair2", avatar.GetWardrobeItemName("Hair"));
         cc.ChangeSex(0);
+        Engine.Frame();
+        Assert.True(Shown("FemaleOptions") && !Shown("MaleOptions"));
         cc.ChangeHair(1);
         Assert.Equal(("HumanFemale", "FemaleHair2"), (avatar.activeRace.name, avatar.GetWardrobeItemName("Hair")));
         cc.ChangeGender(true);
         Assert.Equal("HumanMale", avatar.activeRace.name);
+        Engine.Frame();
+        Assert.True(Shown("MaleOptions") && !Shown("FemaleOptions"));
 
         var red = new Color(1, 0, 0, 1);
         cc.ChangeHairColor(red);
@@ -51,6 +55,8 @@ public class CharacterTests : Play
         Engine.Run(0.1f);
         Assert.Equal(15, cc.transform.eulerAngles.y, 0.01);
 
+        cc.ChangeSex(0);
+        Engine.Frame();
         string recipe = avatar.GetCurrentRecipe();
         cc.SaveCharacter();
         Assert.Equal(recipe, PlayerPrefs.GetString("CharacterData"));
@@ -60,6 +66,8 @@ public class CharacterTests : Play
         NewProcess();
         SignIn("kim");
         Assert.True(Until(() => Get<CharacterCreator>().avatar.GetCurrentRecipe() == recipe));
+        Engine.Frame();
+        Assert.True(Part<Transform>(Get<CharacterCreator>(), "FemaleOptions").gameObject.activeSelf);
     }
 
     [Fact]

@@ -166,8 +166,10 @@ public class LoginTests : Flows
         }
         var password = Get<TMP_InputField>("password");
         Assert.Equal(TMP_InputField.ContentType.Password, password.contentType);
+        Sprite open = C<Image>("password").sprite;
         Get<PasswordShowToggle>("password").TogglePasswordShow();
         Assert.Equal(TMP_InputField.ContentType.Standard, password.contentType);
+        Assert.NotSame(open, C<Image>("password").sprite);
         Get<PasswordShowToggle>("password").TogglePasswordShow();
         Assert.Equal(TMP_InputField.ContentType.Password, password.contentType);
         var events = EventSystem.current;
