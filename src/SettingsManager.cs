@@ -104,16 +104,25 @@ public static class SettingsManager
 
     /// <summary>
     /// Streamer volume is scaled by master volume. For example, master 50 and streamer 80 give 0.4
-    /// for the browser player. Voice volume sets the Vivox output level, microphone volume the input level.
+    /// for the browser player.
+    /// </summary>
+    public static float LoadBrowserVolume()
+    {
+        float master = LoadMasterVolume()/100f;
+        // The int product is divided by the int 100, so the result is truncated before it becomes
+        // a float. For example, 33 * 0.5 / 100 is 0.165.
+        return LoadStreamerVolume()*master/100;
+    }
+
+    /// <summary>
+    /// The browser player gets LoadBrowserVolume. Voice volume sets the Vivox output level,
+    /// microphone volume the input level.
     /// </summary>
     public static void ApplyVolume(CanvasWebViewPrefab screen = null )
     {
-        float master = LoadMasterVolume()/100f;
         float voice = LoadVoiceVolume()/100f;
         float mic = LoadMicrophoneVolume()/100f;
-        // The int product is divided by the int 100, so the result is truncated before it becomes
-        // a float. For example, 33 * 0.5 / 100 is 0.165.
-        float streamer = LoadStreamerVolume()*master/100;
+        float streamer = LoadBrowserVolume();
 
         // Maps 0..1 onto -50..0. For example, voice 60 gives -20.
         int vivoxOutputVolume = Mathf.RoundToInt(-50 + 50 * voice);

@@ -20,10 +20,8 @@ public class TheaterManager : MonoBehaviour
 
         await screen.WaitUntilInitialized();
         string page = new Uri(Path.Combine(Application.streamingAssetsPath, "stream.html")).AbsoluteUri;
-        // The saved volume, streamer scaled by master as SettingsManager.ApplyVolume computes it.
-        float volume = SettingsManager.LoadStreamerVolume() * (SettingsManager.LoadMasterVolume() / 100f) / 100;
         screen.WebView.LoadUrl($"{page}?channel={Uri.EscapeDataString(LobbyManager.Instance.GetStreamerName())}" +
-            $"&volume={volume.ToString(CultureInfo.InvariantCulture)}");
+            $"&volume={SettingsManager.LoadBrowserVolume().ToString(CultureInfo.InvariantCulture)}");
     }
 
     private void OnDestroy()
