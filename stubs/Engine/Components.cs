@@ -54,19 +54,17 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
     }
 
-    // Keeps the downloaded bytes; width and height come from a PNG header (0 for other data), or
-    // a blank texture is made at a size.
+    // Width and height of downloaded data come from a PNG header (0 for other data), or a blank
+    // texture is made at a size.
     public sealed class Texture2D : Object
     {
-        internal readonly byte[] bytes;
         public int width { get; }
         public int height { get; }
 
-        public Texture2D(int width, int height) { bytes = new byte[0]; this.width = width; this.height = height; }
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
 
         internal Texture2D(byte[] data)
         {
-            bytes = data;
             if (data.Length >= 24 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
             {
                 width = data[16] << 24 | data[17] << 16 | data[18] << 8 | data[19];
