@@ -82,6 +82,7 @@ namespace UnityEngine
             routines.RemoveAll(c => c.done);
             Phase("LateUpdate");
             Phase("OnGUI");
+            GUILayout.Clear();
             while (doomed.Count > 0)
             {
                 var d = doomed.ToArray();
