@@ -50,7 +50,7 @@ public class LobbyManager : MonoBehaviour
     private float heartbeatTimer;
     private float lobbyUpdateTimer;
 
-    public async Task Update()
+    public async void Update()
     {
         await HandleLobbyHeartbeat();
         await HandleLobbyPollForUpdates();
@@ -258,7 +258,7 @@ public class LobbyManager : MonoBehaviour
                 await RectreateRelayAsync();
             }
 
-            _joinedLobby = lobby;
+            await UpdateCachedLobby();
             Debug.Log("[LobbyManager] Joined lobby by ID " + _joinedLobby.Id + " " + _joinedLobby.Name);
         }
         catch (LobbyServiceException ex)
@@ -344,7 +344,12 @@ public class LobbyManager : MonoBehaviour
             Debug.Log("[LobbyManager] Creating A New Relay");
             string relayCode = await RelayManager.CreateRelayAllocation(_joinedLobby.MaxPlayers);
             Debug.Log("[LobbyManager] Update The Lobby Data w/ Relay Code : " + relayCode);
-            await UpdateLobbyRelayCodeAsync(relayCode);
+            if (!await UpdateLobbyRelayCodeAsync(relayCode))
+            {
+                // Nobody could join a host whose relay code the lobby does not hold.
+                await LeaveLobby();
+                throw new Exception("Lobby relay code update failed");
+            }
             Debug.Log("[LobbyManager] Lobby Relay Updated. Starting as Host...");
             NetworkManager.Singleton.StartHost();
             SceneTransitionManager.Instance.SwitchScene(SceneTransitionManager.Scene.GameScene);
@@ -355,12 +360,15 @@ public class LobbyManager : MonoBehaviour
         }
     }
 
-    private async Task UpdateLobbyRelayCodeAsync(string relayCode)
+    /// <summary>
+    /// Returns false when the lobby was not updated.
+    /// </summary>
+    private async Task<bool> UpdateLobbyRelayCodeAsync(string relayCode)
     {
-        // Project variables
+        // Project variables; the service account comes from the settings, not from the build.
         Debug.Log("[WebRequest] Started");
-        string keyID = "YOUR_SERVICE_ACCOUNT_KEY_ID";
-        string keySecret = "YOUR_SERVICE_ACCOUNT_SECRET";
+        string keyID = SettingsManager.GetSetting("SERVICE_ACCOUNT_KEY_ID") ?? "YOUR_SERVICE_ACCOUNT_KEY_ID";
+        string keySecret = SettingsManager.GetSetting("SERVICE_ACCOUNT_SECRET") ?? "YOUR_SERVICE_ACCOUNT_SECRET";
         string keyBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(keyID + ":" + keySecret));
         string projectId = "YOUR_PROJECT_ID"; //Project ID
         string environmentId = "YOUR_ENVIRONMENT_ID"; //Environment ID
@@ -373,10 +381,12 @@ public class LobbyManager : MonoBehaviour
 
             await UpdateLobbyAsync(_joinedLobby.Id, relayCode, token, keyID);
             Debug.Log($"[UpdateLobbyDataAsync] Lobby Updated");
+            return true;
         }
         catch (Exception e)
         {
             Debug.LogError($"Token Exchange Failed: {e.Message}");
+            return false;
         }
     }
 

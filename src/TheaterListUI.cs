@@ -38,9 +38,9 @@ public class TheaterListUI : MonoBehaviour
     {
         float contentWidth = contentRect.rect.width;
         float viewportWidth = viewportRect.rect.width;
-        // Step is the visible share of the content, e.g. a 400 wide viewport over 1600 of content
-        // moves 0.25.
-        float scrollStep = viewportWidth / contentWidth;
+        // Step is one viewport over the scrollable width, e.g. a 400 wide viewport over 1600 of
+        // content moves a third.
+        float scrollStep = viewportWidth / (contentWidth - viewportWidth);
         // Steps from the current position, not the previous target, so repeated presses during a
         // scroll do not stack.
         targetScroll = Mathf.Clamp(scrollView.horizontalNormalizedPosition - scrollStep, 0f, 1f);
@@ -54,7 +54,7 @@ public class TheaterListUI : MonoBehaviour
     {
         float contentWidth = contentRect.rect.width;
         float viewportWidth = viewportRect.rect.width;
-        float scrollStep = viewportWidth / contentWidth;
+        float scrollStep = viewportWidth / (contentWidth - viewportWidth);
         Debug.Log($"{scrollStep} {targetScroll}");
         targetScroll = Mathf.Clamp(scrollView.horizontalNormalizedPosition + scrollStep, 0f, 1f);
         Debug.Log($"{scrollStep} {targetScroll}");

@@ -95,13 +95,14 @@ public class TheaterTests : Play
 
             bool Shown(Button b) => b.gameObject.activeSelf;
             Assert.True(!Shown(list.leftButton) && Shown(list.rightButton));
-            foreach (float at in new[] { .25f, .5f, .75f, 1f })
+            bool At(float at) => Mathf.Abs(list.scrollView.horizontalNormalizedPosition - at) < 1e-4f;
+            foreach (float at in new[] { 1 / 3f, 2 / 3f, 1f })
             {
                 list.rightButton.onClick.Invoke();
-                Assert.True(Until(() => list.scrollView.horizontalNormalizedPosition == at && Shown(list.leftButton) && Shown(list.rightButton) == at < 1));
+                Assert.True(Until(() => At(at) && Shown(list.leftButton) && Shown(list.rightButton) == at < 1));
             }
             list.leftButton.onClick.Invoke();
-            Assert.True(Until(() => list.scrollView.horizontalNormalizedPosition == .75f && Shown(list.rightButton)));
+            Assert.True(Until(() => At(2 / 3f) && Shown(list.rightButton)));
         }
         finally { File.WriteAllText(DataFile, file); }
     }
@@ -128,6 +129,7 @@ public class TheaterTests : Play
         string[] Players() => Store("Lobbies", id)["Players"].Select(p => (string)p["Id"]).ToArray();
         Viewer("bob");
         Card().Join();
+        Assert.Equal((2, code), (LM.Instance.JoinedLobby.Players.Count, LM.Instance.JoinedLobby.Data[LM.KEY_RELAY_JOIN_CODE].Value));
         Assert.True(Until(InTheater));
         Assert.True(Net.IsClient && !Net.IsServer);
         Leave();
@@ -142,10 +144,17 @@ public class TheaterTests : Play
         Assert.Equal("StartupScene", Scene);
         Assert.False(Net.IsListening);
 
+        SettingsManager.SaveSetting("UNITY_LOBBY_URL", Base + "/nowhere");
+        Card().Join();
+        Assert.True(Until(() => Curtain("FadeOut") && LM.Instance.JoinedLobby == null && Players().Length == 1));
+        Assert.False(Net.IsListening || Scene != "StartupScene");
+        SettingsManager.SaveSetting("UNITY_LOBBY_URL", Base);
+
         Card().Join();
         Assert.True(Until(InTheater));
         string taken = Code(id);
         Assert.True(Net.IsHost && Joinable(taken));
+        Assert.Equal(taken, LM.Instance.JoinedLobby.Data[LM.KEY_RELAY_JOIN_CODE].Value);
         Leave();
         Assert.Equal(("", host), (Code(id), (string)Store("Lobbies", id)["HostId"]));
         Assert.Equal(new[] { host }, Players());
