@@ -142,7 +142,7 @@ public class LoginSceneManager : MonoBehaviour
         {
             // Fire-and-forget: the task is not awaited, so errors surface only through the catch
             // blocks and the response text.
-            SignInWithUsernamePasswordAsync(username.text, password.text);
+            SignInWithUsernamePasswordAsync(username.text.Trim(), password.text.Trim());
         }
         else
         {
@@ -153,7 +153,7 @@ public class LoginSceneManager : MonoBehaviour
     public void SignUp()
     {
         if(ValidateInputs())
-            SignUpWithUsernamePasswordAsync(username.text, password.text);
+            SignUpWithUsernamePasswordAsync(username.text.Trim(), password.text.Trim());
     }
 
     #region Sign In Methods
@@ -162,6 +162,7 @@ public class LoginSceneManager : MonoBehaviour
     /// </summary>
     async Task SignInWithUsernamePasswordAsync(string username, string password)
     {
+        bool signedIn = false;
         try
         {
             // Clears any earlier message so a stale error doesn't stay visible during a new
@@ -169,6 +170,7 @@ public class LoginSceneManager : MonoBehaviour
             LogError("");
 
             await AuthenticationService.Instance.SignInWithUsernamePasswordAsync(username, password);
+            signedIn = true;
             // Player info and name are fetched before leaving the scene so later screens can read
             // the username.
             await AuthenticationService.Instance.GetPlayerInfoAsync();
@@ -187,21 +189,20 @@ public class LoginSceneManager : MonoBehaviour
         {
             Debug.LogException(ex);
             LogError(ex.Message);
-
+            // A step after this attempt's sign-in failed: signs out, so the next attempt can sign in.
+            if (signedIn) AuthenticationService.Instance.SignOut(false);
         }
         catch (RequestFailedException ex)
         {
             Debug.LogException(ex);
-            // Only this exact service message is shown to the user. Other request failures are
-            // logged only.
-            if (ex.Message == "Invalid username or password")
-            {
-                LogError(ex.Message);
-            }
+            LogError(ex.Message);
+            if (signedIn) AuthenticationService.Instance.SignOut(false);
         }
         catch (System.Exception ex)
         {
             Debug.LogException(ex);
+            LogError(ex.Message);
+            if (signedIn) AuthenticationService.Instance.SignOut(false);
         }
     }
 
@@ -214,11 +215,13 @@ public class LoginSceneManager : MonoBehaviour
     /// </summary>
     async Task SignUpWithUsernamePasswordAsync(string username, string password)
     {
+        bool signedIn = false;
         try
         {
             LogError("");
 
             await AuthenticationService.Instance.SignUpWithUsernamePasswordAsync(username, password);
+            signedIn = true;
             await AuthenticationService.Instance.GetPlayerInfoAsync();
             await AuthenticationService.Instance.GetPlayerNameAsync(true);
             await VivoxService.Instance.InitializeAsync();
@@ -227,7 +230,7 @@ public class LoginSceneManager : MonoBehaviour
             Debug.Log($"[LoginSceneManager] Signed Up with playerId {AuthenticationService.Instance.PlayerId}");
 
             // Registration data is saved after the account exists. If saving fails, the account
-            // remains but setup does not start.
+            // remains, signed out, and setup does not start.
             await NetworkTools.SaveRegistrationData(email.text, dobMonth.text, dobDay.text, dobYear.text);
             SwitchToSignUpSettings();
         }
@@ -235,16 +238,19 @@ public class LoginSceneManager : MonoBehaviour
         {
             Debug.LogException(ex);
             LogError(ex.Message);
+            if (signedIn) AuthenticationService.Instance.SignOut(false);
         }
         catch (RequestFailedException ex)
         {
             Debug.LogException(ex);
             LogError(ex.Message);
+            if (signedIn) AuthenticationService.Instance.SignOut(false);
         }
         catch (System.Exception ex)
         {
             Debug.LogException(ex);
             LogError(ex.Message);
+            if (signedIn) AuthenticationService.Instance.SignOut(false);
         }
     }
 
@@ -260,11 +266,13 @@ public class LoginSceneManager : MonoBehaviour
             return false;
         }
 
+        bool signedIn = false;
         try
         {
             // With a stored session token, anonymous sign-in resumes that player rather than
             // creating a new one.
             await AuthenticationService.Instance.SignInAnonymouslyAsync();
+            signedIn = true;
             await AuthenticationService.Instance.GetPlayerInfoAsync();
             await AuthenticationService.Instance.GetPlayerNameAsync(true);
             await VivoxService.Instance.InitializeAsync();
@@ -291,7 +299,8 @@ public class LoginSceneManager : MonoBehaviour
         }
 
         // Any failure returns false, so Start still lifts the curtain and shows the manual login
-        // options.
+        // options; a failure after the sign-in signs out again, keeping the session token.
+        if (signedIn) AuthenticationService.Instance.SignOut(false);
         return false;
     }
 
@@ -300,11 +309,13 @@ public class LoginSceneManager : MonoBehaviour
     /// </summary>
     async Task<bool> SignInAnonymousAsync()
     {
+        bool signedIn = false;
         try
         {
             LogError("");
 
             await AuthenticationService.Instance.SignInAnonymouslyAsync();
+            signedIn = true;
             await AuthenticationService.Instance.GetPlayerInfoAsync();
             await AuthenticationService.Instance.GetPlayerNameAsync(true);
             await VivoxService.Instance.InitializeAsync();
@@ -321,16 +332,20 @@ public class LoginSceneManager : MonoBehaviour
         catch (Unity.Services.Authentication.AuthenticationException ex)
         {
             Debug.LogException(ex);
+            LogError(ex.Message);
         }
         catch (RequestFailedException ex)
         {
             Debug.LogException(ex);
+            LogError(ex.Message);
         }
         catch (System.Exception ex)
         {
             Debug.LogException(ex);
+            LogError(ex.Message);
         }
 
+        if (signedIn) AuthenticationService.Instance.SignOut(false);
         return false;
     }
     #endregion
@@ -357,7 +372,6 @@ public class LoginSceneManager : MonoBehaviour
 
         // Validate Password
         string trimmedPassword = password.text.Trim();
-        // Trimmed length is checked here, but SignUp sends the untrimmed password.text.
         if (trimmedPassword.Length < 8 || trimmedPassword.Length > 30)
         {
             LogError("Password must be between 8 and 30 characters.");
@@ -415,6 +429,12 @@ public class LoginSceneManager : MonoBehaviour
         if (!int.TryParse(yearOfBirth, out int year) || year < 1900 || year > System.DateTime.Now.Year)
         {
             LogError("Year of birth must be a valid number between 1900 and the current year.");
+            return false;
+        }
+
+        if (day > System.DateTime.DaysInMonth(year, month))
+        {
+            LogError($"Day of birth must be a valid number between 1 and {System.DateTime.DaysInMonth(year, month)}.");
             return false;
         }
 

@@ -59,6 +59,7 @@ public abstract class Harness : IDisposable
     protected void NewProcess(bool newDevice = true)
     {
         Engine.Reset();
+        Logs.Clear();
         if (newDevice) Stubs.Folders.Device = Temp();
         SettingsManager.IsGuest = false;
         TwitchChatConnect.accountName = null;

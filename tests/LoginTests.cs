@@ -22,6 +22,13 @@ public abstract class Flows : Harness
         input.text = text;
         input.onEndEdit.Invoke(text);
     }
+    /// <summary>Makes Cloud Save fail until the returned call puts it back.</summary>
+    protected static Action BreakCloudSave()
+    {
+        string saves = System.IO.Path.Combine(Stubs.Folders.Cloud, "cloudsave.json"), kept = System.IO.File.ReadAllText(saves);
+        System.IO.File.WriteAllText(saves, "{");
+        return () => System.IO.File.WriteAllText(saves, kept);
+    }
     protected void Restart()
     {
         NewProcess(false);
@@ -52,6 +59,15 @@ public class LoginTests : Flows
         Assert.True(Until(() => Scene == "StartupScene", 2));
         Assert.False(anim.GetCurrentAnimatorStateInfo(0).IsName("FadeOut") || anim.GetCurrentAnimatorStateInfo(0).IsName("FadeIn"));
         Assert.Equal(id, Auth.PlayerId);
+
+        Action repair = BreakCloudSave();
+        NewProcess(false);
+        StartLogin();
+        Assert.True(Until(() => Is("anim", "FadeOut")) && Scene == "LoginScene" && !Auth.IsAuthorized);
+        repair();
+        Get<LoginSceneManager>().Login(true);
+        Assert.True(Until(() => Scene == "StartupScene"));
+        Assert.Equal(id, Auth.PlayerId);
     }
 
     [Fact]
@@ -65,6 +81,10 @@ public class LoginTests : Flows
         Get<LoginSceneManager>().Login(false);
         Assert.True(Until(() => Text("responseText") == "Invalid username or password"));
         Type("password", "Secret#123");
+        Action repair = BreakCloudSave();
+        Get<LoginSceneManager>().Login(false);
+        Assert.True(Until(() => Text("responseText").StartsWith("Unexpected end")) && !Auth.IsAuthorized);
+        repair();
         Get<LoginSceneManager>().Login(false);
         Assert.True(Until(() => Scene == "StartupScene"));
         Assert.Equal("neo@home", Auth.PlayerInfo.Username);

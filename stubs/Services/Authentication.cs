@@ -141,11 +141,11 @@ namespace Unity.Services.Authentication
             return name;
         }
 
-        // The project always clears the credentials.
+        // Without clearing the credentials the device keeps its session token.
         public void SignOut(bool clearCredentials)
         {
             playerId = null;
-            if (!SessionTokenExists) return;
+            if (!clearCredentials || !SessionTokenExists) return;
             string token = File.ReadAllText(TokenFile);
             CloudStore.Change<Accounts>("auth", s => s.Sessions.Remove(token));
             File.Delete(TokenFile);
