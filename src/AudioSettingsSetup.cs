@@ -137,7 +137,17 @@ public class AudioSettingsSetup : MonoBehaviour
     {
         isTestingInput = true;
         VivoxService.Instance.UnmuteInputDevice();
-        await VivoxService.Instance.JoinEchoChannelAsync("InputTest", ChatCapability.AudioOnly, null);
+        try
+        {
+            await VivoxService.Instance.JoinEchoChannelAsync("InputTest", ChatCapability.AudioOnly, null);
+        }
+        catch (System.Exception e)
+        {
+            // No channel was joined: the test ends, and the input gets its voice mode back.
+            Debug.LogException(e);
+            isTestingInput = false;
+            SettingsManager.ApplyVoiceMode();
+        }
     }
 
     public void StopMicrophoneTest()

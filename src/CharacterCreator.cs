@@ -98,10 +98,10 @@ public class CharacterCreator : MonoBehaviour
 
 
     /// <summary>
-    /// Removes exactly the listeners added in Start, so re-enabling the object does not stack
-    /// duplicate handlers.
+    /// Removes exactly the listeners added in Start, which stay while the object is disabled and
+    /// enabled again.
     /// </summary>
-    private void OnDisable()
+    private void OnDestroy()
     {
         avatar.CharacterUpdated.RemoveListener(OnCharacterUpdated);
         avatar.CharacterCreated.RemoveListener(OnCharacterCreated);
@@ -146,15 +146,14 @@ public class CharacterCreator : MonoBehaviour
         if (isPressedClockwise)
         {
             isPressedCounterClockwise = false;
-            // The yaw step adds the object's world Y position to rotateFactor. For example, at y =
-            // 2 with rotateFactor 1, it turns 3 degrees each step.
-            this.transform.Rotate(0f, gameObject.transform.position.y + rotateFactor, 0f, Space.World);
+            // Turns rotateFactor degrees each step.
+            this.transform.Rotate(0f, rotateFactor, 0f, Space.World);
         }
 
         if (isPressedCounterClockwise)
         {
             isPressedClockwise = false;
-            this.transform.Rotate(0f, gameObject.transform.position.y - rotateFactor, 0f, Space.World);
+            this.transform.Rotate(0f, -rotateFactor, 0f, Space.World);
         }
     }
 
@@ -239,10 +238,10 @@ public class CharacterCreator : MonoBehaviour
 
     void UpdateSliders()
     {
-        // This fires onValueChanged, which sets the same DNA and rebuilds again.
-        heightSlider.value = DNA["height"].Get();
-        weightSlider.value = DNA["upperWeight"].Get(); 
-        muscleSlider.value = DNA["upperMuscle"].Get();
+        // Without notifying, so the lower DNA keeps its own value and no second build starts.
+        heightSlider.SetValueWithoutNotify(DNA["height"].Get());
+        weightSlider.SetValueWithoutNotify(DNA["upperWeight"].Get());
+        muscleSlider.SetValueWithoutNotify(DNA["upperMuscle"].Get());
     }
 
     public void OnPointerDownClockwise()

@@ -29,9 +29,9 @@ public class PositionalChatManager : NetworkBehaviour
         {
 
             VivoxService.Instance.Set3DPosition(this.gameObject, "MainChat", true);
-            // Adding the interval, rather than resetting from the current time, keeps updates on a
-            // fixed 0.3 second schedule.
-            nextPosUpdate += 0.3f; // seconds
+            // Counted from now, so a time without channels does not make the next updates run
+            // every frame.
+            nextPosUpdate = Time.time + 0.3f; // seconds
         }
     }
 
@@ -39,6 +39,13 @@ public class PositionalChatManager : NetworkBehaviour
     {
         VivoxService.Instance.ChannelJoined += OnChannelJoined;
         VivoxService.Instance.ChannelLeft += OnChannelLeft;
+    }
+
+    public override void OnDestroy()
+    {
+        VivoxService.Instance.ChannelJoined -= OnChannelJoined;
+        VivoxService.Instance.ChannelLeft -= OnChannelLeft;
+        base.OnDestroy();
     }
 
     private void OnChannelJoined(string channelName)

@@ -41,8 +41,8 @@ public static class SettingsManager
     public static event Action<int> OnSensetivityChanged;
 
     /// <summary>
-    /// Device choices apply only when a Vivox instance exists. Volume, voice mode and graphics are
-    /// applied on every call.
+    /// Device choices, Vivox volumes and voice mode apply only when a Vivox instance exists.
+    /// Graphics are applied on every call.
     /// </summary>
     public static void ApplyAllSettings()
     {
@@ -127,8 +127,11 @@ public static class SettingsManager
         // Maps 0..1 onto -50..0. For example, voice 60 gives -20.
         int vivoxOutputVolume = Mathf.RoundToInt(-50 + 50 * voice);
         int vivoxInputVolume = Mathf.RoundToInt(-50 + 50 * mic);
-        VivoxService.Instance.SetOutputDeviceVolume(vivoxOutputVolume);
-        VivoxService.Instance.SetInputDeviceVolume(vivoxInputVolume);
+        if (VivoxService.Instance != null)
+        {
+            VivoxService.Instance.SetOutputDeviceVolume(vivoxOutputVolume);
+            VivoxService.Instance.SetInputDeviceVolume(vivoxInputVolume);
+        }
 
 
 

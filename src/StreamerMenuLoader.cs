@@ -95,7 +95,8 @@ public class StreamerMenuLoader : MonoBehaviour
     {
         if (int.TryParse(count, out int numericCount))
         {
-            if (numericCount >= 1000000)
+            // From 999950 on, the k format would round up to "1000k".
+            if (numericCount >= 999950)
             {
                 return (numericCount / 1000000.0).ToString("0.#") + "M";
             }

@@ -44,5 +44,6 @@ public class WardrobeAddressables : MonoBehaviour
                 avatar.BuildCharacter(true, false, true);
                 customizer.ShowHideColorDropdowns(asyncRecipe.name);            }
         }
+        Addressables.Release(locationHandle);
     }
 }

@@ -24,6 +24,11 @@ public class CharacterTests : Play
         Engine.Run(0.1f);
         Assert.Equal(new[] { .8f, .3f, .3f, .6f, .6f },
             new[] { "height", "upperWeight", "lowerWeight", "upperMuscle", "lowerMuscle" }.Select(n => avatar.GetDNA()[n].Get()));
+        cc.gameObject.SetActive(false);
+        cc.gameObject.SetActive(true);
+        Part<Slider>(cc, "heightSlider").value = .5f;
+        Engine.Run(0.1f);
+        Assert.Equal(.5f, avatar.GetDNA()["height"].Get());
 
         cc.ChangeHair(1);
         Assert.Equal("MaleHair2", avatar.GetWardrobeItemName("Hair"));

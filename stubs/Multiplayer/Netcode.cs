@@ -67,6 +67,7 @@ namespace Unity.Netcode
         public bool IsOwner { get; internal set; }
 
         public virtual void OnNetworkSpawn() { }
+        public virtual void OnDestroy() { } // netcode's own clean-up is not simulated
     }
 
     public class NetworkConfig

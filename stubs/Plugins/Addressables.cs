@@ -49,6 +49,9 @@ namespace UnityEngine.AddressableAssets
             return new AsyncOperationHandle<IList<IResourceLocation>>(true, list);
         }
 
+        // Loads hold nothing here, so there is nothing to free.
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) { }
+
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(IResourceLocation location)
         {
             bool ok = catalog.TryGetValue(location.PrimaryKey, out object a) && a is TObject;
