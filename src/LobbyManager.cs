@@ -88,7 +88,7 @@ public class LobbyManager : MonoBehaviour
             !HasKeyAndValue(lobby.Data, LobbyManager.KEY_THUMBNAIL_IMAGE))
         {
             Debug.LogWarning("[LobbyManager] Missing stream info keys. Fetching via NetworkTools...");
-            lobbyInfo = await NetworkTools.CollectStreaterInfo(streamerName);
+            lobbyInfo = await NetworkTools.CollectStreamerInfo(streamerName);
         }
         else
         {
@@ -131,7 +131,7 @@ public class LobbyManager : MonoBehaviour
         }
         try
         {
-            LobbyInfo lobbyInfo = await NetworkTools.CollectStreaterInfo(lobbyConfig.StreamerName);
+            LobbyInfo lobbyInfo = await NetworkTools.CollectStreamerInfo(lobbyConfig.StreamerName);
             Debug.Log(lobbyInfo);
             CreateLobbyOptions options = new CreateLobbyOptions()
             {
@@ -255,7 +255,7 @@ public class LobbyManager : MonoBehaviour
             else
             {
                 Debug.LogWarning("[LobbyManager] Lobby does not have relay data.");
-                await RectreateRelayAsync();
+                await RecreateRelayAsync();
             }
 
             await UpdateCachedLobby();
@@ -332,7 +332,7 @@ public class LobbyManager : MonoBehaviour
         }
     }
 
-    public async Task RectreateRelayAsync()
+    public async Task RecreateRelayAsync()
     {
         if (_joinedLobby == null)
         {

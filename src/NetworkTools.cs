@@ -27,7 +27,7 @@ public static class NetworkTools
     public static string TwitchAuthUrl => SettingsManager.GetSetting("TWITCH_AUTH_URL") ?? "https://id.twitch.tv/oauth2";
     private static string TwitchApiUrl => SettingsManager.GetSetting("TWITCH_API_URL") ?? "https://api.twitch.tv/helix";
 
-    public static async Task<LobbyInfo> CollectStreaterInfo(string streamerName)
+    public static async Task<LobbyInfo> CollectStreamerInfo(string streamerName)
     {
         Dictionary<string, string> info = await LoadStreamInfo(streamerName);
         return new LobbyInfo
