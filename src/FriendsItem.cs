@@ -14,12 +14,12 @@ public class FriendsItem : MonoBehaviour
     public UnityEvent<Relationship> OnRemovePressed;
     public UnityEvent<Relationship> OnBlockPressed;
 
-    Relationship relationaship;
+    Relationship relationship;
 
     public void Initialize(Relationship relationship)
     {
         friendID.text = relationship.Member.Profile.Name;
-        this.relationaship = relationship; 
+        this.relationship = relationship; 
     }
 
     /// <summary>
@@ -27,11 +27,11 @@ public class FriendsItem : MonoBehaviour
     /// </summary>
     public void RemoveFriend()
     {
-        OnRemovePressed?.Invoke(relationaship);
+        OnRemovePressed?.Invoke(relationship);
     }
     public void BlockFriend()
     {
-        OnBlockPressed?.Invoke(relationaship);
+        OnBlockPressed?.Invoke(relationship);
     }
 
 }

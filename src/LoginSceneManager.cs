@@ -63,7 +63,7 @@ public class LoginSceneManager : MonoBehaviour
         SettingsManager.ApplyAllSettings();
     }
 
-    private void OnSuccessfullLogin(bool withTransition)
+    private void OnSuccessfulLogin(bool withTransition)
     {
         if (AuthenticationService.Instance.IsAuthorized)
         {
@@ -183,7 +183,7 @@ public class LoginSceneManager : MonoBehaviour
 
             Debug.Log("PlayerID: " + AuthenticationService.Instance.PlayerId);
 
-            OnSuccessfullLogin(true);
+            OnSuccessfulLogin(true);
         }
         catch (AuthenticationException ex)
         {
@@ -281,7 +281,7 @@ public class LoginSceneManager : MonoBehaviour
 
             Debug.Log($"Cached sign in as {AuthenticationService.Instance.PlayerInfo.Username}");
             Debug.Log("PlayerID: " + AuthenticationService.Instance.PlayerId);
-            OnSuccessfullLogin(false);
+            OnSuccessfulLogin(false);
 
             return true;
         }
@@ -325,7 +325,7 @@ public class LoginSceneManager : MonoBehaviour
             Debug.Log("PlayerID: " + AuthenticationService.Instance.PlayerId);
             // Set before the scene loads so later scenes can tell a guest apart from an account.
             SettingsManager.IsGuest = true;
-            OnSuccessfullLogin(true);
+            OnSuccessfulLogin(true);
 
             return true;
         }

@@ -210,7 +210,7 @@ public class SettingsSceneManager : MonoBehaviour
     {
         Linker?.StopHttpListener();
         TwitchConnectAnimator?.Play("up");
-        UpdateTwitchUername();
+        UpdateTwitchUsername();
     }
 
     public void OnTwitchPressed()
@@ -226,7 +226,7 @@ public class SettingsSceneManager : MonoBehaviour
     private void Linker_OnTokenCanceled()
     {
         TwitchConnectAnimator?.Play("up");
-        UpdateTwitchUername();
+        UpdateTwitchUsername();
     }
 
     private void Linker_OnTokenError(string errorMessage)
@@ -241,7 +241,7 @@ public class SettingsSceneManager : MonoBehaviour
     private void Linker_OnTokenProcessed()
     {
         TwitchConnectAnimator?.Play("up");
-        UpdateTwitchUername();
+        UpdateTwitchUsername();
     }
 
     private void PopulateSettings()
@@ -348,7 +348,7 @@ public class SettingsSceneManager : MonoBehaviour
             TwitchConnectAnimator?.Play("up");
         }
 
-        UpdateTwitchUername();
+        UpdateTwitchUsername();
 
         if (AccountName != null)
             AccountName.OnValueApplied += AccountName_OnValueApplied;
@@ -358,7 +358,7 @@ public class SettingsSceneManager : MonoBehaviour
             AccountEmail.OnValueApplied += AccountEmail_OnValueApplied;
     }
 
-    private void UpdateTwitchUername()
+    private void UpdateTwitchUsername()
     {
         if (TwitchUsername != null)
         {
