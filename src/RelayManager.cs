@@ -87,9 +87,9 @@ public static class RelayManager
 
             Debug.Log("[RelayManager] Try to join Relay with code :" + joinCode);
 
-            var JC = await RelayService.Instance.JoinAllocationAsync(joinCode);
-            Debug.Log(JC.ToString());
-            RelayServerData relayServerData = new RelayServerData(JC, "dtls");
+            var joinAllocation = await RelayService.Instance.JoinAllocationAsync(joinCode);
+            Debug.Log(joinAllocation.ToString());
+            RelayServerData relayServerData = new RelayServerData(joinAllocation, "dtls");
             Debug.Log(relayServerData.AllocationId);
             NetworkManager.Singleton.GetComponent<UnityTransport>().SetRelayServerData(relayServerData);
 
@@ -115,9 +115,9 @@ public static class RelayManager
         {
             Debug.Log("[RelayManager] Try to join Relay with code as Client :" + joinCode);
 
-            var JC = await RelayService.Instance.JoinAllocationAsync(joinCode);
-            Debug.Log(JC.ToString());
-            RelayServerData relayServerData = new RelayServerData(JC, "dtls");
+            var joinAllocation = await RelayService.Instance.JoinAllocationAsync(joinCode);
+            Debug.Log(joinAllocation.ToString());
+            RelayServerData relayServerData = new RelayServerData(joinAllocation, "dtls");
             Debug.Log(relayServerData.Endpoint.Address);
             NetworkManager.Singleton.GetComponent<UnityTransport>().SetRelayServerData(relayServerData);
 
@@ -145,9 +145,9 @@ public static class RelayManager
 
             Debug.Log("[RelayManager] Try to join Relay with code as Host:" + joinCode);
 
-            var JC = await RelayService.Instance.JoinAllocationAsync(joinCode);
+            var joinAllocation = await RelayService.Instance.JoinAllocationAsync(joinCode);
 
-            RelayServerData relayServerData = new RelayServerData(JC, "dtls");
+            RelayServerData relayServerData = new RelayServerData(joinAllocation, "dtls");
             NetworkManager.Singleton.GetComponent<UnityTransport>().SetRelayServerData(relayServerData);
 
             NetworkManager.Singleton.StartHost();
