@@ -10,15 +10,15 @@ using UnityEngine;
 public static class CharacterBuild
 {
     /// <summary>
-    /// The second argument is the key. The returned value is always default(T), not the saved data.
+    /// The returned value is always default(T), not the saved data.
     /// </summary>
-    public static async Task<T> SaveData<T>(T inData, string value)
+    public static async Task<T> SaveData<T>(T inData, string key)
     {
-        var Data = new Dictionary<string, object>
+        var data = new Dictionary<string, object>
         {
-            { value, inData}
+            { key, inData}
         };
-        await Unity.Services.CloudSave.CloudSaveService.Instance.Data.Player.SaveAsync(Data);
+        await Unity.Services.CloudSave.CloudSaveService.Instance.Data.Player.SaveAsync(data);
 
         return default(T);
     }
