@@ -52,7 +52,7 @@ public class CharacterCreator : MonoBehaviour
 
     [SerializeField] private CustomizationData custoData;
 
-    public string str;
+    public string loadedRecipe;
 
     /// <summary>
     /// Waits at least one frame and a tiny delay before Load, so it runs after Start has set up the
@@ -134,7 +134,7 @@ public class CharacterCreator : MonoBehaviour
         // If the key is missing or loading fails this gives default, so Name is null and that is
         // passed on to LoadFromRecipeString.
         AvatarData data = await CharacterBuild.LoadData<AvatarData>("AvatarData");
-        str = data.Name;
+        loadedRecipe = data.Name;
         avatarNew.Name = data.Name;
         avatar.LoadFromRecipeString(avatarNew.Name);
         print(avatarNew);
